@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using MagnaliumEngine.Data;
+
+using VoidKingdoms.Game;
+using VoidKingdoms.Net.Client;
+
+namespace VoidKingdoms.Net.Events
+{
+    /// <summary>
+    /// Carries objects that came into and went out of a client's view. Added objects are sent in
+    /// full, removed ones by Id only.
+    /// </summary>
+    public class GhostsChangedEvent : GameEvent
+    {
+        public IReadOnlyList<IGhostObject> GhostedObjectsAdded => ghostedObjectsAdded;
+        public IReadOnlyList<IGhostObject> GhostedObjectsRemoved => ghostedObjectsRemoved;
+
+        private readonly List<IGhostObject> ghostedObjectsAdded = new List<IGhostObject>();
+        private readonly List<IGhostObject> ghostedObjectsRemoved = new List<IGhostObject>();
+
+        public override void Serialize(BinaryWriter writer, SerializationContext ctx)
+        {
+            writer.Write(ghostedObjectsAdded.Count);
+
+            foreach (var gho in ghostedObjectsAdded)
+                gho.Serialize(writer, ctx);
+
+            writer.Write(ghostedObjectsRemoved.Count);
+
+            foreach (var gho in ghostedObjectsRemoved)
+                gho.Id.Serialize(writer);
+        }
+
+        /// <summary>
+        /// Deserializing needs a client with a world, since added objects are applied to that world
+        /// as they are read.
+        /// </summary>
+        public override void Deserialize(BinaryReader reader, SerializationContext ctx)
+        {
+            MyGameClient client = Client ?? throw new InvalidOperationException("Cannot deserialize GhostsChangedEvent outside of a world client");
+            World world = client.World ?? throw new InvalidOperationException("Cannot deserialize GhostsChangedEvent outside of a world");
+
+            int addCount = reader.ReadInt32();
+
+            for (int i = 0; i < addCount; i++)
+            {
+                // Each added object is written into the world while reading, so the read consumes
+                // exactly the bytes one object wrote.
+                var newGho = world.UpdateWorldObject(reader, ctx);
+                ghostedObjectsAdded.Add((IGhostObject)newGho);
+            }
+
+            int removeCount = reader.ReadInt32();
+
+            for (int i = 0; i < removeCount; i++)
+            {
+                var remGho = world.DeghostWorldObject(reader, ctx);
+
+                // An object the world could not deghost yields null and is left out of the removed
+                // list.
+                if (remGho is null) continue;
+
+                ghostedObjectsRemoved.Add((IGhostObject)remGho);
+            }
+        }
+
+        /// <summary>
+        /// Duplicates are ignored; the same object added twice is sent once.
+        /// </summary>
+        public void ObjectAdded(IGhostObject tile)
+        {
+            if (ghostedObjectsAdded.Contains(tile)) return;
+
+            ghostedObjectsAdded.Add(tile);
+        }
+
+        public void ObjectRemoved(IGhostObject tile)
+        {
+            if (ghostedObjectsRemoved.Contains(tile)) return;
+
+            ghostedObjectsRemoved.Add(tile);
+        }
+    }
+}
