@@ -90,7 +90,7 @@ public class DataFileManager
         {
             entries[i] = new Entry(
                 fileName: Path.GetFileName(filePaths[i]),
-                relativePath: filePaths[i].Replace(fileDirectoryFullPath + @"\", "", StringComparison.OrdinalIgnoreCase),
+                relativePath: filePaths[i].Replace(fileDirectoryFullPath + Path.DirectorySeparatorChar, "", StringComparison.OrdinalIgnoreCase),
                 fullPath: filePaths[i]
             );
         }
@@ -105,7 +105,7 @@ public class DataFileManager
     /// <returns>The resulting entry.</returns>
     public Entry GetEntry(string fullPath) => new Entry(
         fileName: Path.GetFileName(fullPath),
-        relativePath: fullPath.Replace(fileDirectoryFullPath + @"\", "", StringComparison.OrdinalIgnoreCase),
+        relativePath: fullPath.Replace(fileDirectoryFullPath + Path.DirectorySeparatorChar, "", StringComparison.OrdinalIgnoreCase),
         fullPath: fullPath
     );
 
@@ -123,7 +123,7 @@ public class DataFileManager
 
         // Same prefix stripping as GetEntries, then separators become forward slashes. Example:
         // root\Datablocks\A.vkdb becomes Datablocks/A.vkdb.
-        return paths.Select(p => p.Replace(fileDirectoryFullPath + @"\", "", StringComparison.OrdinalIgnoreCase).Replace(@"\", "/")).ToArray();
+        return paths.Select(p => p.Replace(fileDirectoryFullPath + Path.DirectorySeparatorChar, "", StringComparison.OrdinalIgnoreCase).Replace(@"\", "/")).ToArray();
     }
 
     /// <summary>
@@ -168,7 +168,7 @@ public class DataFileManager
         var fullPath = GetFullPath(relativePath);
         var paths = GetFullDirectoryPaths(relativePath, searchPattern, includeSubfolders);
 
-        return paths.Select(p => p.Replace(fileDirectoryFullPath + @"\", "", StringComparison.OrdinalIgnoreCase).Replace(@"\", "/")).ToArray();
+        return paths.Select(p => p.Replace(fileDirectoryFullPath + Path.DirectorySeparatorChar, "", StringComparison.OrdinalIgnoreCase).Replace(@"\", "/")).ToArray();
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using MagnaliumEngine.Networking;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,3 @@
-using MagnaliumEngine.Networking;
 using System;
 using System.Collections.Generic;
 using System.IO;

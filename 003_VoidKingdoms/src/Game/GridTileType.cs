@@ -1,9 +1,7 @@
 using System.IO;
 using System.ComponentModel.DataAnnotations;
 using MagnaliumEngine;
-using MagnaliumEngine.Attributes;
 using MagnaliumEngine.Data;
-using MagnaliumEngine.Networking;
 
 namespace VoidKingdoms.Game
 {
