@@ -44,7 +44,7 @@ namespace VoidKingdoms.Game
             // Each set layer must match a stored option by layer id and name, and that option must
             // be for this sex or unisex.
             foreach (var layer in avatar.Layers)
-                if (!options.Any(o => o.LayerId == layer.Key && (o.Sex == sex || o.Sex == Sex.Unisex) && o.Name == avatar.GetLayer(layer.Key)))
+                if (!options.Any(o => o.LayerId == layer.Key && (o.Sex == sex || o.Sex == Sex.Both) && o.Name == avatar.GetLayer(layer.Key)))
                     invalidReasons.Add($"Invalid option for layer {layer.Key}: {avatar.GetLayer(layer.Key)}");
 
             return invalidReasons.Count == 0;

@@ -66,6 +66,29 @@ namespace VoidKingdoms.Game
             datablocks.AddRange(GetTiles().Select(t => t.TileType).Distinct());
         }
 
+        /// <summary>
+        /// The grid's size comes with SetWorld; its record holds only the id and position.
+        /// </summary>
+        public override void Serialize(BinaryWriter writer, SerializationContext ctx)
+        {
+            if (HasFlags(WF_ID))
+                Id.Serialize(writer);
+            if (HasFlags(WF_POSITION))
+            {
+                writer.Write(Position.x);
+                writer.Write(Position.y);
+                writer.Write(Position.z);
+            }
+        }
+
+        public override void Deserialize(BinaryReader reader, SerializationContext ctx)
+        {
+            if (HasFlags(WF_ID))
+                Id = EntityId.Deserialize(reader);
+            if (HasFlags(WF_POSITION))
+                Position = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+        }
+
         public IReadOnlyList<GridPosition> GetPositions() => gridPositions;
 
         /// <summary>

@@ -33,6 +33,20 @@ namespace VoidKingdoms.Game
         private readonly GridPosition gridPosition;
         private readonly TileEnvironment environment;
 
+        /// <summary>
+        /// A new tile is undiscovered and fully dirty, so its first record carries every field.
+        /// </summary>
+        public GridTile(EntityId id, Grid grid, GridPosition gridPosition)
+        {
+            this.id = id;
+            this.grid = grid;
+            this.gridPosition = gridPosition;
+            offsetPosition = grid.GetWorldPosition(gridPosition);
+            environment = new TileEnvironment();
+            tileType = GridTileType.Undiscovered;
+            WriteFlags = AllFlags;
+        }
+
         public EntityId Id
         {
             get => id;

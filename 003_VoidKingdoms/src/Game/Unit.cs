@@ -72,7 +72,7 @@ namespace VoidKingdoms.Game
 		/// Sex is taken from the character first, then from any component that expresses a sex, and
 		/// otherwise Sexless.
 		/// </summary>
-		public Sex Sex => Character?.Sex ?? components.OfType<IExpressSex>().FirstOrDefault()?.Sex ?? Sex.Sexless;
+		public Sex Sex => Character?.Sex ?? components.OfType<IExpressSex>().FirstOrDefault()?.Sex ?? Sex.None;
 
 		public Unit(EntityId id, UnitTypeData typeData) : base()
 		{

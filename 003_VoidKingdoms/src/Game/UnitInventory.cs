@@ -299,10 +299,8 @@ namespace VoidKingdoms.Game
 
 			int quantity = interaction.Reader.BaseStream.Position == interaction.Reader.BaseStream.Length ? 1 : interaction.Reader.ReadInt32();
 
-			// This accepts the full stack size, but Split(Item,int) throws ArgumentException when
-			// quantity equals the stack size.
-			if (quantity < 1 || quantity > item.Quantity)
-				return UnitInteractionResult.Fail(interaction.Unit, "Item could not be split because an invalid quantity was provided. Must be greater than 0 and less than " + (item.Quantity + 1) + ".");
+			if (quantity < 1 || quantity >= item.Quantity)
+				return UnitInteractionResult.Fail(interaction.Unit, "Item could not be split because an invalid quantity was provided. Must be greater than 0 and less than " + item.Quantity + ".");
 
 			var split = Split(item, quantity);
 			return UnitInteractionResult.Success(interaction.Unit, "Split " + split.Name + " from " + item.Name + ".");

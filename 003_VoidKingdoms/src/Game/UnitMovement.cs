@@ -32,17 +32,17 @@ namespace VoidKingdoms.Game
 		{
 			if (moveSpeed <= 0)
 			{
-				Debug.Log("Unit can not move without move speed", DebugMessageType.Warn);
+				Debug.Log("Unit can not move without move speed", DebugMessageType.Warning);
 				return TimeSpan.Zero;
 			}
 			if (Unit.Tile == null)
 			{
-				Debug.Log("Unit can not move without a tile", DebugMessageType.Warn);
+				Debug.Log("Unit can not move without a tile", DebugMessageType.Warning);
 				return TimeSpan.Zero;
 			}
 			if (!Unit.Tile.TileType.Walkable)
 			{
-				Debug.Log("Unit can not move, tile type not walkable", DebugMessageType.Warn);
+				Debug.Log("Unit can not move, tile type not walkable", DebugMessageType.Warning);
 				return TimeSpan.Zero;
 			}
 			// Distance equals speed times seconds times the tile's walk speed. Example: 0.5 × 2 s

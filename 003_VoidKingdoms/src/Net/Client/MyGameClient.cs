@@ -119,7 +119,7 @@ namespace VoidKingdoms.Net.Client
                 var grid = new Grid(msg.GridWidth, msg.GridLength, msg.GridTileSize);
                 var newWorld = new World(msg.WorldIdentifier, grid);
 
-                Debug.Log($"Client changing world from {world?.Name ?? "(null)"} to {newWorld.Name}", DebugMessageType.Info, this);
+                Debug.Log($"Client changing world from {world?.Name ?? "(null)"} to {newWorld.Name}", DebugMessageType.General, this);
 
                 var oldWorld = world;
                 world = newWorld;

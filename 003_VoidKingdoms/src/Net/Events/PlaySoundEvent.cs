@@ -24,6 +24,8 @@ namespace VoidKingdoms.Net.Events
         /// if the observer sees the tile under the position. Without an observer, control unit,
         /// world or tile it is not audible.
         /// </summary>
+        public override bool IsVisible(IGameClient client) => IsAudible(client, WorldPosition, SourceEntityId);
+
         public static bool IsAudible(IGameClient client, Vector3 worldPosition, EntityId? sourceEntityId = null)
         {
             if (client.Observer is not Observer observer) return false;

@@ -14,6 +14,8 @@ namespace VoidKingdoms.Net.Events
     {
         public EntityId? UnitId;
 
+        public override bool IsVisible(IGameClient client) => UnitId.HasValue && IsVisible(client, UnitId.Value);
+
         public static bool IsVisible(IGameClient client, EntityId updatedUnitId)
         {
             if (client.ControlUnit?.Id == updatedUnitId) return true;
