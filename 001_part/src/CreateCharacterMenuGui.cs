@@ -143,8 +143,8 @@ public class CreateCharacterMenuGui : MenuBase<CreateCharacterMenuGui>
 		layerOptionsContainer.Clear();
 		avatarLayerInputs = new Dictionary<string, AvatarLayerInput>();
 
-		// Options marked Sex.Any appear for both sexes.
-		var options = avatarOptions.Where(o => o.Sex == Sex.Any || o.Sex == sex);
+		// Options marked Sex.Both appear for both sexes.
+		var options = avatarOptions.Where(o => o.Sex == Sex.Both || o.Sex == sex);
 		var layerOptions = options.GroupBy(o => o.LayerId);
 		foreach (var layerOption in layerOptions)
 		{

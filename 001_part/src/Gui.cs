@@ -1,10 +1,9 @@
 using UnityEngine;
 using System.IO;
 using MagnaliumEngine.Data;
-using VKClient;
+using static VKClient;
 using System.Linq;
 using System.Collections.Generic;
-using MessageManager = MessageManager;
 
 /// <summary>
 /// Scene-wide GUI root that routes hotkeys, plays UI sounds and finds menus and screens among its

@@ -1,10 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
-using VoidKingdoms.Common.Extensions;
 using VoidKingdoms.Game;
-using VoidKingdoms.Game.Components;
-using static VoidKingdoms.Common.Extensions.SerializationUtils;
-using static VoidKingdoms.Game.GameRpcs;
 
 /// <summary>
 /// Inventory window that follows whichever unit the client controls and keeps its dragged position

@@ -2,9 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 using VoidKingdoms.Game;
-using VoidKingdoms.Game.Components;
-using static VoidKingdoms.Common.Extensions.SerializationUtils;
-using static VoidKingdoms.Game.GameRpcs;
 
 /// <summary>
 /// Represents a single stack of items in the inventory.

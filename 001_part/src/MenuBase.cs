@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UIElements;
 using VoidKingdoms.Game;
-using static VoidKingdoms.Game.GameRpcs;
 
 /// <summary>
 /// Base for menus shown by activating their GameObject; T is the concrete menu so the static

@@ -1,8 +1,6 @@
 using System.IO;
 using UnityEngine.UIElements;
 using VoidKingdoms.Game;
-using static VoidKingdoms.Common.Extensions.SerializationUtils;
-using static VoidKingdoms.Game.GameRpcs;
 
 public class OptionsMenu : MenuBase<OptionsMenu>
 {

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UIElements;
 using VoidKingdoms;
-using VoidKingdoms.Arena;
 using VoidKingdoms.Game;
 using VoidKingdoms.Net;
 using VoidKingdoms.Net.Commands;

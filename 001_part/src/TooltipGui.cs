@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 using VoidKingdoms;
-using VoidKingdoms.Arena;
 using VoidKingdoms.Game;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using VoidKingdoms.Common.Networking.Events;
 using VoidKingdoms.Game;
 
 /// <summary>

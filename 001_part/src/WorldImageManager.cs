@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using VoidKingdoms.Game;
 using VoidKingdoms.Net.Events;
-using VKClient;
+using static VKClient;
 
 /// <summary>
 /// Hands one World to each image manager and routes server sound events to the image of the entity

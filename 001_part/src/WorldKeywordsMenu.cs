@@ -30,7 +30,7 @@ public class WorldKeywordsMenu : MenuBase<WorldKeywordsMenu>
             // Runs on every activate click, even while a picker still shows "Select One..."; an
             // unset picker contributes an empty string, so the server always receives exactly
             // three keywords.
-            VKClient.SendUnitInteraction(NexusId, nameof(UnitAbilityAttributes.Activate), writer =>
+            VKClient.SendUnitInteraction(NexusId, nameof(Portal.Activate), writer =>
             {
                 // Send keywords
                 new WorldKeywords(keywordSelectorA.SelectedKeywordListOption.Keyword ?? "",

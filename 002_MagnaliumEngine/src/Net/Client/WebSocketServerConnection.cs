@@ -14,7 +14,7 @@ namespace MagnaliumEngine.Net.Client
     {
         private const int BUFFER_SIZE = 4096;
 
-        private readonly ClientWebSocket webSocket = new();
+        private ClientWebSocket webSocket = new();
         private readonly SemaphoreSlim sendLock = new(1, 1);
         private IMyClient client;
 
@@ -24,12 +24,15 @@ namespace MagnaliumEngine.Net.Client
         public bool IsConnected => webSocket.State == WebSocketState.Open;
 
         /// <summary>
-        /// Connects, then runs the receive loop until the connection closes. Commands are raised on
-        /// the context that called this, so a client with a main-thread context handles them there.
+        /// Connects, then runs the receive loop until the connection closes; a closed connection
+        /// can connect again. Commands are raised on the context that called this, so a client
+        /// with a main-thread context handles them there.
         /// </summary>
         public async Task ConnectAsync(IMyClient myClient, Uri uri, CancellationToken cancellationToken = default)
         {
             client = myClient;
+            if (webSocket.State != WebSocketState.None)
+                webSocket = new ClientWebSocket();
             await webSocket.ConnectAsync(uri, cancellationToken);
             _ = ReceiveLoop();
         }
