@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine API, written from this project's callers (not the real engine).
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+	}
+}
