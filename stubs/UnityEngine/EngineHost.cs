@@ -131,8 +131,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Runs one frame: Start and Update, web requests, coroutines and Awaitables, posted
-		/// continuations, end-of-frame work, then clears the one-frame input states.
+		/// Runs one frame: the 2-D physics step (collider positions), Start and Update, web
+		/// requests, coroutines and Awaitables, posted continuations, end-of-frame work, then clears
+		/// the one-frame input states.
 		/// </summary>
 		public static void Tick(float deltaTime)
 		{
@@ -150,6 +151,14 @@ namespace UnityEngine
 				{
 					if (component is MonoBehaviour behaviour)
 						behaviours.Add(behaviour);
+				}
+			}
+			foreach (GameObject gameObject in sceneObjects.ToArray())
+			{
+				foreach (Component component in gameObject.components)
+				{
+					if (component is Collider2D collider)
+						collider.bodyPosition = gameObject.transform.position;
 				}
 			}
 			foreach (MonoBehaviour behaviour in behaviours)

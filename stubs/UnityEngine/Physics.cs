@@ -57,14 +57,76 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// No colliders are simulated, so every raycast misses.
+	/// Rays are tested against the bounds of each enabled Collider on an active object in the
+	/// layer mask: a MeshCollider's mesh vertices moved by its transform, or a 1-unit box around
+	/// the transform when it has no mesh.
 	/// </summary>
 	public static class Physics
 	{
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = default;
-			return false;
+			bool hit = false;
+			foreach (GameObject gameObject in EngineHost.sceneObjects.ToArray())
+			{
+				if (!gameObject.activeInHierarchy || (layerMask & (1 << gameObject.layer)) == 0)
+					continue;
+				foreach (Component component in gameObject.components)
+				{
+					if (component is not Collider collider || collider.destroyed || !collider.enabled)
+						continue;
+					GetBounds(collider, out Vector3 min, out Vector3 max);
+					if (IntersectBox(ray, min, max, out float distance) && distance <= maxDistance && (!hit || distance < hitInfo.distance))
+					{
+						hit = true;
+						hitInfo = new RaycastHit { transform = gameObject.transform, point = ray.GetPoint(distance), distance = distance };
+					}
+				}
+			}
+			return hit;
+		}
+
+		private static void GetBounds(Collider collider, out Vector3 min, out Vector3 max)
+		{
+			Transform transform = collider.transform;
+			Vector3[] vertices = (collider as MeshCollider)?.sharedMesh?.vertices ?? new Vector3[0];
+			if (vertices.Length == 0)
+				vertices = new[] { new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f) };
+			min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+			max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+			foreach (Vector3 vertex in vertices)
+			{
+				Vector3 p = transform.position + transform.rotation * vertex;
+				min = new Vector3(MathF.Min(min.x, p.x), MathF.Min(min.y, p.y), MathF.Min(min.z, p.z));
+				max = new Vector3(MathF.Max(max.x, p.x), MathF.Max(max.y, p.y), MathF.Max(max.z, p.z));
+			}
+		}
+
+		/// <summary>
+		/// The slab test: the ray's distances into and out of the box on each axis must overlap.
+		/// </summary>
+		private static bool IntersectBox(Ray ray, Vector3 min, Vector3 max, out float distance)
+		{
+			float near = 0f, far = float.MaxValue;
+			float[] origin = { ray.origin.x, ray.origin.y, ray.origin.z }, direction = { ray.direction.x, ray.direction.y, ray.direction.z };
+			float[] low = { min.x, min.y, min.z }, high = { max.x, max.y, max.z };
+			for (int axis = 0; axis < 3; axis++)
+			{
+				if (MathF.Abs(direction[axis]) < 1e-8f)
+				{
+					if (origin[axis] < low[axis] || origin[axis] > high[axis])
+					{
+						distance = 0f;
+						return false;
+					}
+					continue;
+				}
+				float a = (low[axis] - origin[axis]) / direction[axis], b = (high[axis] - origin[axis]) / direction[axis];
+				near = MathF.Max(near, MathF.Min(a, b));
+				far = MathF.Min(far, MathF.Max(a, b));
+			}
+			distance = near;
+			return near <= far;
 		}
 	}
 

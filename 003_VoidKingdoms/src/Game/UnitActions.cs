@@ -66,6 +66,13 @@ namespace VoidKingdoms.Game
         {
             CooldownTime = CooldownTime > elapsed ? CooldownTime - elapsed : TimeSpan.Zero;
 
+            // The dead do nothing.
+            if (!Unit.IsAlive)
+            {
+                ClearActions();
+                return;
+            }
+
             // Completed actions are dropped until one is left to perform.
             var current = Current;
             while (current is not null && current.IsCompleted())

@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Threading;
+using GameServer;
+
+namespace Tests.Client;
+
+/// <summary>
+/// The game server stand-in as a child process on a free port with a fresh data folder, and a
+/// client settings file pointing at it. Disposing stops it and deletes the folder.
+/// </summary>
+public sealed class TestServer : IDisposable
+{
+    private readonly Process process;
+
+    public string Folder { get; } = Path.Combine(Path.GetTempPath(), "vk-client-" + Guid.NewGuid().ToString("N"));
+    public string ClientSettingsFile => Path.Combine(Folder, "client-settings.json");
+
+    public TestServer()
+    {
+        Directory.CreateDirectory(Folder);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+
+        var settings = new Settings { Port = port, DataFolder = "data", Accounts = { new SettingsAccount { Username = "player", Password = "player" } } };
+        File.WriteAllText(Path.Combine(Folder, "settings.json"), JsonSerializer.Serialize(settings));
+        string web = $"http://127.0.0.1:{port}/";
+        File.WriteAllText(ClientSettingsFile, JsonSerializer.Serialize(new
+        {
+            LoginApiUrl = web + "api/login/{0}", RegisterUrl = web + "register", HomeUrl = web, StaticDataUrl = web + "static/",
+            AvatarUrl = web + "avatar/", GameServerUrl = $"ws://127.0.0.1:{port}/game"
+        }));
+
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Folder };
+        start.ArgumentList.Add(typeof(Settings).Assembly.Location);
+        start.ArgumentList.Add(Path.Combine(Folder, "settings.json"));
+        process = Process.Start(start);
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            try
+            {
+                using var client = new TcpClient();
+                client.Connect(IPAddress.Loopback, port);
+                return;
+            }
+            catch (SocketException) when (DateTime.UtcNow < deadline && !process.HasExited)
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        try { process.Kill(entireProcessTree: true); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+        process.Dispose();
+        try { Directory.Delete(Folder, recursive: true); } catch (IOException) { }
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MagnaliumEngine.Data;
+using Xunit;
+
+namespace Tests.Engine;
+
+// Public with a parameterless ctor: DatablockManager.LoadAll finds it by short name and creates it.
+public class EngineTestBlock : Datablock
+{
+    public int Value;
+    public EngineTestBlock? Other;
+    public uint ReadVersion;
+    public override uint Version => 3;
+
+    protected override void OnSerialize(BinaryWriter w, SerializationContext ctx)
+    {
+        w.Write(Value);
+        w.Write(Other is not null);
+        if (Other is not null) SerializeReference(Other, w, ctx);
+    }
+
+    protected override void OnDeserialize(BinaryReader r, SerializationContext ctx, uint version)
+    {
+        (ReadVersion, Value) = (version, r.ReadInt32());
+        if (r.ReadBoolean()) Other = DeserializeReference<EngineTestBlock>(r, ctx);
+    }
+}
+
+// Reads none of its record, like an old reader meeting a newer layout.
+public class EngineSkippingBlock : Datablock
+{
+    protected override void OnSerialize(BinaryWriter w, SerializationContext ctx) { }
+    protected override void OnDeserialize(BinaryReader r, SerializationContext ctx, uint version) { }
+}
+
+public class DatablockTests
+{
+    static BinaryReader Write(SerializationContext ctx, params Datablock[] blocks)
+    {
+        var writer = new BinaryWriter(new MemoryStream());
+        foreach (var block in blocks) block.Serialize(writer, ctx);
+        writer.BaseStream.Position = 0;
+        return new BinaryReader(writer.BaseStream);
+    }
+
+    [Fact]
+    public void Datablock_RoundTripsWithHeaderNameVersionAndSize()
+    {
+        var ctx = SerializationContext.Copy;
+        var block = new EngineTestBlock { Name = "Iron", Value = 42 };
+        var reader = Write(ctx, block);
+        Assert.Equal(reader.BaseStream.Length, block.GetSize(ctx));
+
+        var header = new DatablockHeader();
+        header.Deserialize(reader);
+        Assert.Equal(("Iron", 3u, reader.BaseStream.Length), (header.Name, header.Version, header.Size!.Value));
+
+        reader.BaseStream.Position = 0;
+        var copy = new EngineTestBlock();
+        copy.Deserialize(reader, ctx);
+        Assert.Equal(("Iron", 42, 3u), (copy.Name, copy.Value, copy.ReadVersion));
+    }
+
+    [Fact]
+    public void Deserialize_SkipsUnreadBytesToTheRecordEnd_AndANamelessBlockIsRefused()
+    {
+        var ctx = SerializationContext.Copy;
+        var reader = Write(ctx, new EngineTestBlock { Name = "A", Value = 1 }, new EngineTestBlock { Name = "B", Value = 2 });
+        new EngineSkippingBlock().Deserialize(reader, ctx);
+        var second = new EngineTestBlock();
+        second.Deserialize(reader, ctx);
+        Assert.Equal(("B", 2), (second.Name, second.Value));
+
+        Assert.Throws<InvalidDataException>(() => Write(ctx, new EngineTestBlock { Name = " " }));
+    }
+
+    [Fact]
+    public void Collection_StoreFetchRemove_RaiseEvents()
+    {
+        var collection = new DatablockCollection();
+        var events = new List<string>();
+        collection.DatablockStored += (t, d) => events.Add($"stored {t.Name} {d.Name}");
+        collection.DatablockRemoved += (t, d) => events.Add($"removed {t.Name} {d.Name}");
+        var iron = new EngineTestBlock { Name = "Iron" };
+
+        collection.Store(iron);
+        Assert.Same(iron, collection.Fetch<EngineTestBlock>("Iron"));
+        Assert.True(collection.Remove<EngineTestBlock>("Iron"));
+        Assert.False(collection.Remove<EngineTestBlock>("Iron"));
+        Assert.Null(collection.Fetch<EngineTestBlock>("Iron"));
+        Assert.Equal(new[] { "stored EngineTestBlock Iron", "removed EngineTestBlock Iron" }, events);
+    }
+
+    [Fact]
+    public void Manager_SavesOneFilePerType_AndANewManagerLoadsItBack()
+    {
+        using var dir = new TempDir();
+        var files = new DataFileManager(dir.Path);
+        var manager = new DatablockManager(files);
+        manager.Store(new EngineTestBlock { Name = "Iron", Value = 7 });
+        manager.Store(new EngineTestBlock { Name = "Gold", Value = 9 });
+        Assert.Equal(new[] { "Datablocks/EngineTestBlock.vkdb" }, files.GetRelativeFilePaths("Datablocks"));
+        files.WriteFile("Datablocks/Broken.vkdb", new byte[] { 1, 2, 3 }); // skipped, must not stop the load
+
+        var reloaded = new DatablockManager(new DataFileManager(dir.Path));
+        reloaded.LoadAll();
+        Assert.Equal(7, reloaded.Fetch<EngineTestBlock>("Iron")!.Value);
+        Assert.Equal(9, reloaded.Fetch<EngineTestBlock>("Gold")!.Value);
+    }
+
+    [Fact]
+    public void References_ResolveOnlyThroughTheContextCollection()
+    {
+        var ore = new EngineTestBlock { Name = "Ore" };
+        var bar = new EngineTestBlock { Name = "Bar", Other = ore };
+
+        var copy = SerializationContext.Copy; // new collection per access, so keep one
+        var read = new EngineTestBlock();
+        read.Deserialize(Write(copy, bar), copy);
+        Assert.Same(ore, read.Other);
+
+        var file = SerializationContext.WriteToFile(new DatablockCollection());
+        var reader = Write(file, bar);
+        Assert.False(file.DatablockCollection.Contains<EngineTestBlock>("Ore"));
+        Assert.Throws<InvalidDataException>(() => new EngineTestBlock().Deserialize(reader, file));
+    }
+}
