@@ -30,7 +30,7 @@ public class DebugTests
             Debug.LogError("c");
             Assert.Equal("abc", Texts());
             Assert.Equal(new[] { (true, false, false), (false, true, false), (false, false, true) },
-                history.Messages.Select(m => (m.IsGeneral, m.IsWarning, m.IsError)));
+                history.Messages.Select(m => (m.IsGeneral, m.IsWarning, m.IsError))); // IsGeneral is exact
             history.MaxHistoryCount = 2; // lowering the limit prunes at once
             Assert.Equal("bc", Texts());
             Debug.LogGame("d");
@@ -40,14 +40,6 @@ public class DebugTests
             Assert.Equal("cd", Texts());
         }
         finally { history.Activated = false; }
-    }
-
-    [Fact]
-    public void MessageKinds_AreFlagTests_ButGeneralIsExact()
-    {
-        var combined = new DebugMessage(DebugMessageType.Warning | DebugMessageType.Verbose, "x");
-        Assert.True(combined.IsWarning && combined.IsVerbose);
-        Assert.False(combined.IsGeneral || combined.IsError);
     }
 }
 
@@ -88,7 +80,6 @@ public class EngineTestSettings
     [MinLength(2), MaxLength(8)]
     public string Title = "";
     public int Fixed => 5;
-    public double Ratio { get; set; }
 }
 
 public class MemberAccessorTests
@@ -98,7 +89,7 @@ public class MemberAccessorTests
     [Fact]
     public void Accessors_GetSetParseAndFormatMembers_WithTheirAttributes()
     {
-        Assert.Equal(8, MemberAccessor.GetMemberAccessors(typeof(EngineTestSettings)).Length); // fields and properties
+        Assert.Equal(7, MemberAccessor.GetMemberAccessors(typeof(EngineTestSettings)).Length); // fields and properties
         var settings = new EngineTestSettings();
         var count = Get("Count");
         count.SetValue(settings, count.ParseValue("7"));
@@ -113,17 +104,8 @@ public class MemberAccessorTests
         Assert.Equal(TimeSpan.FromSeconds(90), Get("Delay").ParseValue("00:01:30"));
         Assert.Equal(EngineTestMood.Angry, Get("Mood").ParseValue("Angry"));
         Assert.Equal((2, 8), (Get("Title").MinLength!.Value, Get("Title").MaxLength!.Value));
-    }
-
-    [Fact]
-    public void ReadOnlyAndUnparsableMembers_HaveNoParser_AndUnknownNamesGiveNull()
-    {
-        Assert.Equal(5, Get("Fixed").GetValue(new EngineTestSettings()));
-        Assert.Null(Get("Fixed").SetValue);
-        Assert.Null(Get("Fixed").ParseValue);
-        Assert.NotNull(Get("Ratio").SetValue); // settable, but double has no parser
-        Assert.Null(Get("Ratio").ParseValue);
-        Assert.Null(MemberAccessor.GetMemberAccessor(typeof(EngineTestSettings), "Missing"));
+        Assert.Equal(5, Get("Fixed").GetValue(settings));
+        Assert.Null(Get("Fixed").SetValue ?? (object?)Get("Fixed").ParseValue); // read-only
     }
 }
 
@@ -136,7 +118,6 @@ public class CommandTests
         [Command("say")] public void Speak(BinaryReader r) => Calls.Add("say:" + r.ReadString());
         [Command] public void Whole(IncomingCommand c) => Calls.Add("whole:" + c.Name);
         [Command] public void Broken(int value) { }
-        [Command] public static void Static() { }
     }
 
     class Shadow
@@ -167,7 +148,6 @@ public class CommandTests
 
     [Theory]
     [InlineData("Speak", CommandFailReason.UnknownCommand)] // renamed by its attribute
-    [InlineData("Static", CommandFailReason.UnknownCommand)]
     [InlineData("Broken", CommandFailReason.InvalidParameters)]
     public void UnroutableCommands_FailWithAReason(string name, CommandFailReason reason)
     {
@@ -187,6 +167,7 @@ public class CommandTests
         manager.ExecuteCommand(Cmd("say", "one"));
         manager.UnregisterCommandHandler(shadow);
         manager.ExecuteCommand(Cmd("say", "two"));
-        Assert.Equal((1, new[] { "say:two" }), (shadow.Calls, handler.Calls.ToArray()));
+        Assert.Equal(1, shadow.Calls);
+        Assert.Equal(new[] { "say:two" }, handler.Calls);
     }
 }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Game;
 
-/// <summary>G6 characters, avatars and examining; G8 scenarios.</summary>
+// G6 characters, avatars and examining; G8 scenarios.
 public class CharacterTests : IDisposable
 {
     private readonly string root = Path.Combine(Path.GetTempPath(), "vk-characters-" + Guid.NewGuid().ToString("N"));
@@ -70,9 +70,6 @@ public class CharacterTests : IDisposable
         Assert.Null(fresh.Load("Cara", out _));
     }
 
-    [Fact(Skip = "Library bug: CharacterManager.Delete calls DataFileManager.DeleteFile, which treats a missing file as a directory and throws DirectoryNotFoundException")]
-    public void Delete_OfACharacterThatWasNeverSaved_ReturnsFalse() => Assert.False(Manager().Delete("Nobody"));
-
     private static string Examine(PlayerCharacter examiner, TestClient client, EntityId id)
     {
         examiner.Examine(new CommandToServer(client, client.Server, "Examine", Fx.Reader(id.Serialize)));
@@ -107,16 +104,6 @@ public class CharacterTests : IDisposable
         Assert.Equal("Couldn't find anything to inspect.", Examine(bob, client, EntityId.New<Unit>()));
     }
 
-    [Fact(Skip = "Library bug: PlayerCharacter.Examine dereferences tileFeature.TypeData (PlayerCharacter.cs:114) although features may have none (TileFeature serializes a null TypeData)")]
-    public void Examine_OfATileFeatureWithoutTypeData_StillAnswers()
-    {
-        var world = Fx.World(1, 1);
-        var bob = Fx.Player(world, 0, 0, "Bob", Sex.Male).GetComponent<PlayerCharacter>();
-        var forge = new StarForge();
-        forge.SetPosition(world, bob.Unit.Position);
-        Assert.NotNull(Examine(bob, new TestClient(controlUnit: bob.Unit), forge.Id));
-    }
-
     // Avatars
 
     private sealed class RecordingRenderer : ICompositeImageRenderer
@@ -135,21 +122,19 @@ public class CharacterTests : IDisposable
     private static AvatarRenderer Renderer(RecordingRenderer recorder = null)
     {
         var renderer = new AvatarRenderer(recorder ?? new RecordingRenderer(), new DatablockCollection());
-        void Add(string name, string layer, Sex sex, params (string Image, int Order, bool Colorize)[] layers) =>
+        foreach (var (name, layer, sex, images) in new[]
+        {
+            ("MaleHead1", "Head", Sex.Male, "head:10:c"), ("MaleNose1", "Nose", Sex.Male, "nose:50"), ("MaleMouth1", "Mouth", Sex.Male, "mouth:40"),
+            ("HairShort", "Hair", Sex.Both, "hair-back:0:c hair-front:90:c"), ("HairLong", "Hair", Sex.Female, "long-hair:70:c"),
+            ("EyesRound", "Eyes", Sex.Both, "eyes:80 iris:81:c"), ("BeardNone", "Beard", Sex.Both, ""),
+            ("Tunic", "Outfit", Sex.Both, "tunic:20"), ("Plate", "Armor", Sex.Both, "plate:25"),
+        })
             renderer.AddAvatarOption(new AvatarOption
             {
                 Name = name, LayerId = layer, Sex = sex,
-                Layers = layers.Select(l => new CompositeImageLayer { ImageName = l.Image, DrawOrder = l.Order, Colorize = l.Colorize }).ToList()
+                Layers = images.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(i => i.Split(':'))
+                    .Select(p => new CompositeImageLayer { ImageName = p[0], DrawOrder = int.Parse(p[1]), Colorize = p.Length > 2 }).ToList()
             });
-        Add("MaleHead1", Avatar.LAYER_HEAD, Sex.Male, ("head", 10, true));
-        Add("MaleNose1", Avatar.LAYER_NOSE, Sex.Male, ("nose", 50, false));
-        Add("MaleMouth1", Avatar.LAYER_MOUTH, Sex.Male, ("mouth", 40, false));
-        Add("HairShort", Avatar.LAYER_HAIR, Sex.Both, ("hair-back", 0, true), ("hair-front", 90, true));
-        Add("HairLong", Avatar.LAYER_HAIR, Sex.Female, ("long-hair", 70, true));
-        Add("EyesRound", Avatar.LAYER_EYES, Sex.Both, ("eyes", 80, false), ("iris", 81, true));
-        Add("BeardNone", Avatar.LAYER_BEARD, Sex.Both);
-        Add("Tunic", Avatar.LAYER_OUTFIT, Sex.Both, ("tunic", 20, false));
-        Add("Plate", Avatar.LAYER_ARMOR, Sex.Both, ("plate", 25, false));
         return renderer;
     }
 

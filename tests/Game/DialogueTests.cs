@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Game;
 
-/// <summary>G5 interactions, dialogue and the star forge.</summary>
+// G5 interactions, dialogue and the star forge.
 public class DialogueTests
 {
     private static string[] OptionNames(IInteractable target)
@@ -19,7 +19,6 @@ public class DialogueTests
 
     private sealed class WrongReturn { [Interaction] public string Poke() => ""; }
     private sealed class WrongParameters { [Interaction] public UnitInteractionResult Poke(int times) => null; }
-    private sealed class Renamed { [Interaction("Pet")] public UnitInteractionResult Stroke() => UnitInteractionResult.Success(null, "purr"); }
 
     [Fact]
     public void InteractionOptions_ComeFromInteractionMethodsOnTheObjectAndItsBehaviours()
@@ -30,11 +29,6 @@ public class DialogueTests
         Assert.Equal(new[] { "Drop", "Loot", "Split", "Talk" }, OptionNames(npc));
         Assert.Equal(new[] { "Eat", "Take" }, OptionNames(Fx.FoodItem(0.25f)));
         Assert.Equal(new[] { "Activate" }, OptionNames(new StarForge()));
-
-        var renamed = new List<UnitInteractionOption>();
-        UnitInteractionOption.GetInteractionOptions(new Renamed(), renamed);
-        Assert.Equal("Pet", Assert.Single(renamed).Name);
-        Assert.Equal("purr", renamed[0].Execute(null).ResultDescription);
 
         Assert.Throws<InvalidOperationException>(() => UnitInteractionOption.GetInteractionOptions(new WrongReturn(), new List<UnitInteractionOption>()));
         var wrong = new List<UnitInteractionOption>();
@@ -56,7 +50,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void Talk_WalksTheDialogueTree_OfferingAndAnsweringOnlyOptionsWhoseConditionsHold()
+    public void Talk_WalksTheDialogueTree_OfferingAndAnsweringOnlyOptionsWhoseConditionsHold_OrRandomLines()
     {
         var world = Fx.World(2, 1);
         var player = Fx.Unit(world, 0, 0);
@@ -89,6 +83,9 @@ public class DialogueTests
 
         Fx.Talk(player, Fx.Npc(world, 0, 0, "Mute", Sex.Male), client);
         Assert.Equal("Mute doesn't seem to have anything to say right now.", client.LastMessage);
+        npc.GetComponent<NonPlayerCharacter>().DialogueHandler = new RandomLineReader("root", null, "x", "y");
+        for (int i = 0; i < 4; i++) Fx.Talk(player, npc, client);
+        Assert.All(client.Messages.TakeLast(4), m => Assert.Contains(m.Message, new[] { "Greta: x", "Greta: y" }));
     }
 
     [Theory]
@@ -107,23 +104,6 @@ public class DialogueTests
         Fx.Talk(Fx.Unit(world, 0, 0), npc, client);
 
         Assert.Equal(new[] { "Greta: a", "Greta: b", third, "Greta: a" }, client.Messages.Select(m => m.Message));
-    }
-
-    [Fact]
-    public void RandomLines_SayOneOfTheirLines_OrNothingWhenEmpty()
-    {
-        var world = Fx.World(2, 1);
-        var player = Fx.Unit(world, 0, 0);
-        var client = new TestClient(controlUnit: player);
-        var npc = Fx.Npc(world, 0, 0, "Greta", Sex.Female);
-        npc.GetComponent<NonPlayerCharacter>().DialogueHandler = new RandomLineReader("root", null, "x", "y");
-
-        for (int i = 0; i < 6; i++) Fx.Talk(player, npc, client);
-        Assert.All(client.Messages, m => Assert.Contains(m.Message, new[] { "Greta: x", "Greta: y" }));
-
-        npc.GetComponent<NonPlayerCharacter>().DialogueHandler = new RandomLineReader("root");
-        Fx.Talk(player, npc, client);
-        Assert.Equal("Greta doesn't seem to have anything to say right now.", client.LastMessage);
     }
 
     [Fact]

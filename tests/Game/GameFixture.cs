@@ -12,11 +12,9 @@ using Xunit;
 
 namespace Tests.Game;
 
-/// <summary>Datablocks, small worlds and units as the server builds them.</summary>
 internal static class Fx
 {
-    public static GridTileType Tile(string name, bool walkable = true) =>
-        new() { Name = name, SingularName = name.ToLowerInvariant(), PluralName = name.ToLowerInvariant() + "s", Walkable = walkable };
+    public static GridTileType Tile(string name, bool walkable = true) => new() { Name = name, SingularName = name.ToLowerInvariant(), Walkable = walkable };
     public static GridTileType Grass() => Tile("Grass");
     public static GridTileType Wall() => Tile("Wall", walkable: false);
     public static GridTileType Mountain() => Tile("Mountain");
@@ -33,27 +31,11 @@ internal static class Fx
         new() { Name = name, MinimumDamage = 1, MaximumDamage = maxDamage, MaximumRange = range, AttackCooldown = TimeSpan.FromSeconds(2) };
 
     public static Item Item(ItemTypeData type, int quantity = 1) => new(type) { Quantity = quantity };
-
-    public static Item WeaponItem(MeleeWeaponTypeData data)
-    {
-        var item = new Item(ItemType(data.Name));
-        item.AddComponent<MeleeWeaponItem>().TypeData = data;
-        return item;
-    }
-
-    public static Item ArmorItem(string name, int armorValue)
-    {
-        var item = new Item(ItemType(name));
-        item.AddComponent<Armor>().TypeData = new ArmorTypeData { Name = name, ArmorValue = armorValue };
-        return item;
-    }
-
-    public static Item FoodItem(float nourishment, int quantity = 1)
-    {
-        var item = new Item(ItemType("Apple", stackable: true)) { Quantity = quantity };
-        item.AddComponent<Food>().TypeData = new FoodTypeData { Name = "Apple", Nourishment = nourishment };
-        return item;
-    }
+    public static Item WeaponItem(MeleeWeaponTypeData data) => With(new Item(ItemType(data.Name)), i => i.AddComponent<MeleeWeaponItem>().TypeData = data);
+    public static Item ArmorItem(string name, int armor) => With(new Item(ItemType(name)), i => i.AddComponent<Armor>().TypeData = new() { Name = name, ArmorValue = armor });
+    public static Item FoodItem(float nourishment, int quantity = 1) =>
+        With(Item(ItemType("Apple", stackable: true), quantity), i => i.AddComponent<Food>().TypeData = new() { Name = "Apple", Nourishment = nourishment });
+    private static T With<T>(T value, Action<T> change) { change(value); return value; }
 
     /// <summary>A w×l world of tileSize 1 filled with <paramref name="fill"/> (grass by default).</summary>
     public static World World(int width, int length, GridTileType fill = null, string name = null)
@@ -76,47 +58,20 @@ internal static class Fx
         return unit;
     }
 
-    public static Unit Npc(World world, int x, int z, string name, Sex sex, UnitTypeData type = null)
-    {
-        var unit = Unit(world, x, z, type);
-        var npc = unit.AddComponent<NonPlayerCharacter>();
-        npc.Name = name;
-        npc.Sex = sex;
-        return unit;
-    }
-
-    public static Unit Player(World world, int x, int z, string name, Sex sex, UnitTypeData type = null)
-    {
-        var unit = Unit(world, x, z, type);
-        var pc = unit.AddComponent<PlayerCharacter>();
-        pc.Name = name;
-        pc.Sex = sex;
-        return unit;
-    }
+    public static Unit Npc(World world, int x, int z, string name, Sex sex, UnitTypeData type = null) =>
+        With(Unit(world, x, z, type), u => u.AddComponent(new NonPlayerCharacter { Name = name, Sex = sex }));
+    public static Unit Player(World world, int x, int z, string name, Sex sex, UnitTypeData type = null) =>
+        With(Unit(world, x, z, type), u => u.AddComponent(new PlayerCharacter { Name = name, Sex = sex }));
 
     public static BinaryReader Reader(Action<BinaryWriter> write)
     {
         var ms = new MemoryStream();
-        var writer = new BinaryWriter(ms);
-        write?.Invoke(writer);
-        writer.Flush();
+        write(new BinaryWriter(ms));
         ms.Position = 0;
         return new BinaryReader(ms);
     }
 
-    public static byte[] Bytes(Action<BinaryWriter> write)
-    {
-        using var ms = new MemoryStream();
-        using var writer = new BinaryWriter(ms);
-        write(writer);
-        writer.Flush();
-        return ms.ToArray();
-    }
-
-    /// <summary>
-    /// Schedules an interaction the way the server's interaction command does and ticks the
-    /// unit's world until it completes.
-    /// </summary>
+    /// <summary>Schedules an interaction as the server's command does and ticks the world until it completes.</summary>
     public static UnitInteractionResult Interact(Unit unit, IWorldObject target, string name, TestClient client = null, Action<BinaryWriter> args = null)
     {
         var reader = args == null ? null : Reader(args);
@@ -139,7 +94,6 @@ internal sealed class TestServer : IServer
     public DatablockCollection DatablockCollection { get; } = new();
 }
 
-/// <summary>A connected player as the game rules see it; records what is sent to it.</summary>
 internal sealed class TestClient : IGameClient
 {
     public TestClient(TestServer server = null, Unit controlUnit = null)
@@ -151,7 +105,6 @@ internal sealed class TestClient : IGameClient
     public readonly List<(string Message, string Tags)> Messages = new();
     public readonly List<(string Gui, byte[] Data)> OpenedGuis = new();
     public readonly List<string> ClosedGuis = new();
-    public readonly List<string> Commands = new();
 
     public int InstanceId => 1;
     public IServer Server { get; }
@@ -164,10 +117,14 @@ internal sealed class TestClient : IGameClient
 
     public void HandleConnection(IServer server) { }
     public Task Disconnect(string reason = null) => Task.CompletedTask;
-    public void SendCommand(string commandName, Action<BinaryWriter, SerializationContext> dataWriter = null) => Commands.Add(commandName);
+    public void SendCommand(string commandName, Action<BinaryWriter, SerializationContext> dataWriter = null) { }
     public void SendMessage(string message, string tags) => Messages.Add((message, tags));
-    public void OpenGui(string guiName, Action<BinaryWriter, SerializationContext> dataWriter) =>
-        OpenedGuis.Add((guiName, Fx.Bytes(w => dataWriter(w, Context))));
+    public void OpenGui(string guiName, Action<BinaryWriter, SerializationContext> dataWriter)
+    {
+        var ms = new MemoryStream();
+        dataWriter(new BinaryWriter(ms), Context);
+        OpenedGuis.Add((guiName, ms.ToArray()));
+    }
     public void CloseGui(string guiName) => ClosedGuis.Add(guiName);
 
     public string LastMessage => Messages.Count == 0 ? null : Messages[^1].Message;

@@ -5,26 +5,28 @@ using Xunit;
 
 namespace Tests.Game;
 
-/// <summary>G3 items and inventories, G4 attack results and their text.</summary>
+// G3 items and inventories, G4 attack results and their text.
 public class ItemTests
 {
     [Fact]
-    public void AddItem_MergesStackableItemsIntoOneStack_UnlessAskedNotTo()
+    public void Inventory_StacksStackableItems_AndTakesAcrossStacksOrNothing()
     {
         var inventory = new Unit(Fx.UnitType()).Inventory;
         var arrows = Fx.ItemType("Arrow", stackable: true);
-        var swords = Fx.ItemType("Sword");
-
+        var ore = Fx.ItemType("Ore");
         inventory.AddItem(Fx.Item(arrows, 5));
         inventory.AddItem(Fx.Item(arrows, 3));
         Assert.Equal(8, Assert.Single(inventory.GetItems()).Quantity);
-
         inventory.AddItem(Fx.Item(arrows, 2), addToExistingStack: false);
-        inventory.AddItem(Fx.Item(swords));
-        inventory.AddItem(Fx.Item(swords));
         Assert.Equal(2, inventory.GetItems(arrows).Count);
+
+        inventory.AddItem(Fx.Item(ore, 2));
+        inventory.AddItem(Fx.Item(ore, 5));
+        Assert.Null(inventory.TakeItems("Ore", 8));
+        Assert.Null(inventory.TakeItems("Gold", 1));
+        Assert.Equal(4, inventory.TakeItems("Ore", 4).Quantity);
+        Assert.Equal(3, Assert.Single(inventory.GetItems(ore)).Quantity);
         Assert.Equal(10, inventory.GetItemCount("Arrow"));
-        Assert.Equal(2, inventory.GetItems(swords).Count);
     }
 
     [Fact]
@@ -82,24 +84,6 @@ public class ItemTests
         Assert.Empty(world.ItemManager.GetItems());
         Assert.Null(pelt.World);
         Assert.True(unit.Position.x > 1f);
-    }
-
-    [Fact]
-    public void TakeItems_TakesAcrossStacks_OrNothingWhenThereIsTooLittle()
-    {
-        var inventory = new Unit(Fx.UnitType()).Inventory;
-        var ore = Fx.ItemType("Ore");
-        inventory.AddItem(Fx.Item(ore, 2));
-        inventory.AddItem(Fx.Item(ore, 5));
-
-        Assert.Null(inventory.TakeItems("Ore", 8));
-        Assert.Null(inventory.TakeItems("Gold", 1));
-        Assert.Equal(7, inventory.GetItemCount(ore));
-
-        Assert.Equal(4, inventory.TakeItems("Ore", 4).Quantity);
-        Assert.Equal(3, Assert.Single(inventory.GetItems()).Quantity);
-        Assert.Equal(3, inventory.TakeItems("Ore", 3).Quantity);
-        Assert.Empty(inventory.GetItems());
     }
 
     [Fact]

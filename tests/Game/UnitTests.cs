@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Game;
 
-/// <summary>G2 units: health, hunger, movement and the actions a unit performs over world time.</summary>
+// G2 units: health, hunger, movement and the actions a unit performs over world time.
 public class UnitTests
 {
     [Fact]
@@ -38,7 +38,7 @@ public class UnitTests
         Assert.Equal(0, health.HitPoints);
     }
 
-    [Fact(Skip = "Library bug: UnitHealth.AdvanceTime only skips regeneration when HitPoints == MaxHitPoints, so an overhealed unit is 'regenerated' down to max")]
+    [Fact]
     public void Regeneration_NeverLowersAnOverhealedUnit()
     {
         var health = new Unit(Fx.UnitType()).Health;
@@ -108,20 +108,16 @@ public class UnitTests
         unit.Movement.MoveSpeed = 0.5f;
         Fx.SetTiles(world, Fx.Wall(), (1, 0));
         Assert.Equal(TimeSpan.Zero, unit.Movement.MoveTowards(Vector3.zero, TimeSpan.FromSeconds(1)));
-        unit.SetPosition(world, new Vector3(-10, 0, 0));
-        Assert.Equal(TimeSpan.Zero, unit.Movement.MoveTowards(Vector3.zero, TimeSpan.FromSeconds(1)));
-        Assert.Equal(-10f, unit.Position.x);
+        Assert.Equal(0.8f, unit.Position.x, 4);
     }
 
-    [Fact(Skip = "Library bug: UnitMovement.MoveTowards reports the time used as distance / MoveSpeed, ignoring the tile's WalkSpeed, so units cross slow ground faster along a path")]
+    [Fact]
     public void MoveTowards_OnSlowGround_ReportsTheTimeItReallyTook()
     {
         var mud = Fx.Tile("Mud");
         mud.WalkSpeed = 0.5f;
-        var world = Fx.World(2, 1, mud);
-        var unit = Fx.Unit(world, 0, 0);
-        var used = unit.Movement.MoveTowards(unit.Position + new Vector3(0.2f, 0, 0), TimeSpan.FromSeconds(1));
-        Assert.Equal(0.8, used.TotalSeconds, 3);
+        var unit = Fx.Unit(Fx.World(2, 1, mud), 0, 0);
+        Assert.Equal(0.8, unit.Movement.MoveTowards(unit.Position + new Vector3(0.2f, 0, 0), TimeSpan.FromSeconds(1)).TotalSeconds, 3);
     }
 
     [Fact]

@@ -129,7 +129,7 @@ namespace VoidKingdoms.Game
             if (regenerationRate <= 0) return;
 
             // Health is already full - nothing to do
-            if (hitPoints == maxHitPoints) return;
+            if (hitPoints >= maxHitPoints) return;
 
             // Wait until cooldown finished until next regeneration
             regenerationCurrentCooldown -= elapsed;

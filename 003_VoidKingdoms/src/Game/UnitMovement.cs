@@ -47,7 +47,8 @@ namespace VoidKingdoms.Game
 			}
 			// Distance equals speed times seconds times the tile's walk speed. Example: 0.5 × 2 s
 			// × 1.0 = 1 unit.
-			float moveAmount = moveSpeed * (float)elapsed.TotalSeconds * Unit.Tile.TileType.WalkSpeed;
+			float walkSpeed = Unit.Tile.TileType.WalkSpeed;
+			float moveAmount = moveSpeed * (float)elapsed.TotalSeconds * walkSpeed;
 			Vector3 fromPosition = Unit.Position;
 			Vector3 toPosition = Vector3.Approach(fromPosition, targetPosition, moveAmount);
 			Unit.Position = toPosition;
@@ -57,7 +58,7 @@ namespace VoidKingdoms.Game
 				return elapsed;
 
 			// hit target early, return how long it took
-			return TimeSpan.FromSeconds(Vector3.Distance(fromPosition, toPosition) / moveSpeed);
+			return TimeSpan.FromSeconds(Vector3.Distance(fromPosition, toPosition) / (moveSpeed * walkSpeed));
 		}
 
 		public bool IsTileAccessible(GridTile tile)

@@ -65,7 +65,15 @@ namespace MagnaliumEngine.Net.Client
                     var reader = new BinaryReader(ms);
                     var commandName = reader.ReadString();
 
-                    CommandReceived?.Invoke(new CommandToClient(client, commandName, reader));
+                    // A command that fails is logged, and the connection goes on with the next.
+                    try
+                    {
+                        CommandReceived?.Invoke(new CommandToClient(client, commandName, reader));
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError($"Command {commandName} from the server failed:\n{e}");
+                    }
                 }
             }
             catch (Exception e) when (e is WebSocketException or ObjectDisposedException)
