@@ -52,7 +52,7 @@ namespace GameServer
 
         static ItemTypeData Item(string name, string singular, string plural, string examine, bool stackable) => new ItemTypeData
         {
-            Name = name, SingularName = singular, PluralName = plural, Article = "a", ExamineDescription = examine,
+            Name = name, SingularName = singular, PluralName = plural, Article = "aeiou".Contains(singular[0]) ? "an" : "a", ExamineDescription = examine,
             Image = name.ToLowerInvariant() + ".png", IsStackable = stackable,
         };
 

@@ -240,6 +240,7 @@ namespace GameServer
                 }
 
                 var unit = new Unit(DatablockCollection.Fetch<UnitTypeData>("Human"));
+                unit.Movement.MoveSpeed = 1.5f;
                 var character = unit.AddComponent<PlayerCharacter>();
                 character.Name = client.Account.Username;
                 character.Sex = sex;

@@ -59,6 +59,7 @@ namespace UnityEngine.UIElements
 			set => this.value = value;
 		}
 
+		[UxmlAttribute("password")]
 		public bool isPasswordField { get; set; }
 
 		internal override string CoerceValue(string newValue) => newValue ?? "";
