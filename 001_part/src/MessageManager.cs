@@ -2,28 +2,25 @@ using System.Collections.Generic;
 using UnityEngine.UIElements;
 
 /// <summary>
-/// Puts server and game messages into the play screen's message list; messages that come before
-/// the list is known are kept until it is.
+/// Keeps the server and game messages and shows them in the play screen's message list; a list
+/// handed over again, after the screen was rebuilt, gets every message so far.
 /// </summary>
 public class MessageManager
 {
     private VisualElement messageList;
-    private readonly List<MessageLabel> pending = new List<MessageLabel>();
+    private readonly List<MessageLabel> messages = new List<MessageLabel>();
 
     public void SetMessageList(VisualElement list)
     {
         messageList = list;
-        foreach (var label in pending)
+        foreach (var label in messages)
             messageList.Add(label);
-        pending.Clear();
     }
 
     public void AddMessage(string message, string tags)
     {
         var label = new MessageLabel(message, tags ?? string.Empty);
-        if (messageList == null)
-            pending.Add(label);
-        else
-            messageList.Add(label);
+        messages.Add(label);
+        messageList?.Add(label);
     }
 }

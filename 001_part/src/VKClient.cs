@@ -31,10 +31,10 @@ public class VKClient : Singleton<VKClient>
     [SerializeField] private WorldImageManager worldImageManager;
 
     private static ClientSettings settings;
-    private static readonly WebSocketServerConnection connection = new WebSocketServerConnection();
+    private static WebSocketServerConnection connection;
     private static MyGameClient client;
 
-    public static MyGameClient Client => client ??= new MyGameClient(connection);
+    public static MyGameClient Client => client ??= new MyGameClient(connection = new WebSocketServerConnection());
     public static EntityId? ControlUnitId => Client.ControlUnitId;
     public static Unit GetControlUnit() => Client.GetControlUnit();
     public static SerializationContext TransmitToServerContext => Client.TransmitToServerContext;
@@ -88,7 +88,8 @@ public class VKClient : Singleton<VKClient>
     {
         try
         {
-            await connection.ConnectAsync(Client, new Uri(Settings.GameServerUrl + "?token=" + Uri.EscapeDataString(tokenKey)));
+            var gameClient = Client;
+            await connection.ConnectAsync(gameClient, new Uri(Settings.GameServerUrl + "?token=" + Uri.EscapeDataString(tokenKey)));
         }
         catch (Exception e)
         {
@@ -99,7 +100,7 @@ public class VKClient : Singleton<VKClient>
 
     public static void LogOut()
     {
-        _ = connection.Disconnect();
+        _ = connection?.Disconnect();
         Gui.CloseAllMenus();
         SingletonGui<PlayGui>.Hide();
         SingletonGui<QuitGui>.Hide();

@@ -135,7 +135,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A file from the data folder's Static folder; missing pictures are blank.
+        /// A file from the data folder's Static folder; missing pictures, models and sounds are
+        /// blank placeholders.
         /// </summary>
         static void StaticFile(HttpListenerContext context, string relativePath)
         {
@@ -144,8 +145,32 @@ namespace GameServer
                 Respond(context, 200, "application/octet-stream", files.ReadFile(fileName));
             else if (relativePath.EndsWith(".png") || relativePath.EndsWith(".jpg"))
                 Respond(context, 200, "image/png", PngRenderer.Blank(64, 64));
+            else if (relativePath.EndsWith(".glb"))
+                Respond(context, 200, "model/gltf-binary", BlankModel());
+            else if (relativePath.EndsWith(".ogg"))
+                Respond(context, 200, "audio/ogg", File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "placeholders", "silence.ogg")));
             else
                 Respond(context, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
+        }
+
+        /// <summary>
+        /// A glTF binary holding one empty scene.
+        /// </summary>
+        static byte[] BlankModel()
+        {
+            var json = Encoding.UTF8.GetBytes("{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[]}]}");
+            var padded = (json.Length + 3) / 4 * 4;
+            using var ms = new MemoryStream();
+            using var writer = new BinaryWriter(ms);
+            writer.Write(0x46546C67u); // "glTF"
+            writer.Write(2u);
+            writer.Write((uint)(12 + 8 + padded));
+            writer.Write((uint)padded);
+            writer.Write(0x4E4F534Au); // "JSON"
+            writer.Write(json);
+            for (int i = json.Length; i < padded; i++)
+                writer.Write((byte)' ');
+            return ms.ToArray();
         }
 
         static byte[] CharacterAvatar(string characterName, int size)
