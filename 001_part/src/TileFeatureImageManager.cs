@@ -58,8 +58,6 @@ public class TileFeatureImageManager : MonoBehaviour
         tileFeatureImages[feature] = image;
         image.SetTileFeature(feature);
 
-        var model = await assetLoader.InstantiateModelAsync(feature.GetType().Name, image.transform);
-        if (model)
-            model.layer = LayerMask.NameToLayer("Selectable");
+        await assetLoader.InstantiateModelAsync(feature.GetType().Name, image.transform);
     }
 }

@@ -98,7 +98,6 @@ namespace UnityEngine
 		public static bool QuitRequested { get; internal set; }
 
 		public static IReadOnlyList<string> OpenedUrls => openedUrls;
-		public static string LastOpenedUrl => openedUrls.Count > 0 ? openedUrls[openedUrls.Count - 1] : null;
 		public static IReadOnlyList<PlayedSound> PlayedSounds => playedSounds;
 
 		/// <summary>
@@ -217,23 +216,6 @@ namespace UnityEngine
 			Input.down.Add(key);
 			if (Input.held.Add(key))
 				Input.tapped.Add(key);
-		}
-
-		/// <summary>
-		/// Holds or releases a key (GetKey); holding it also makes GetKeyDown true for one frame.
-		/// </summary>
-		public static void SetKeyHeld(KeyCode key, bool held)
-		{
-			if (held)
-			{
-				if (Input.held.Add(key))
-					Input.down.Add(key);
-				Input.tapped.Remove(key);
-			}
-			else
-			{
-				Input.held.Remove(key);
-			}
 		}
 
 		/// <summary>

@@ -54,6 +54,4 @@ public struct ColorRgb24
     }
 
     public static ColorRgb24 Deserialize(BinaryReader reader) => new(reader.ReadByte(), reader.ReadByte(), reader.ReadByte());
-
-    public override string ToString() => $"#{R:X2}{G:X2}{B:X2}";
 }

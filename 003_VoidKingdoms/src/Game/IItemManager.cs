@@ -10,7 +10,5 @@ namespace VoidKingdoms.Game
         event Action Updated;
 
         void AddItem(Item item);
-        bool RemoveItem(Item item);
-        Item GetItem(EntityId id);
     }
 }

@@ -21,8 +21,6 @@ namespace MagnaliumEngine.Net.Client
         public event Action<CommandToClient> CommandReceived;
         public event Action<string> Disconnected;
 
-        public bool IsConnected => webSocket.State == WebSocketState.Open;
-
         /// <summary>
         /// Connects, then runs the receive loop until the connection closes; a closed connection
         /// can connect again. Commands are raised on the context that called this, so a client
