@@ -2,7 +2,8 @@ using UnityEngine;
 using VoidKingdoms.Game;
 
 /// <summary>
-/// An item lying in the world; selecting it takes it.
+/// An item lying in the world; selecting it takes it. It shows only while the item is ghosted
+/// (seen), as a unit image does.
 /// </summary>
 public class ItemImage : MonoBehaviour, ISelectable
 {
@@ -16,9 +17,14 @@ public class ItemImage : MonoBehaviour, ISelectable
 
     public void SetItem(Item newItem)
     {
+        if (item != null)
+            item.GhostStatusChanged -= OnGhostStatusChanged;
         item = newItem;
+        item.GhostStatusChanged += OnGhostStatusChanged;
         transform.position = item.Position.Convert();
     }
+
+    private void OnGhostStatusChanged() => gameObject.SetActive(item.Ghosted);
 
     public void SetSprite(Sprite sprite) => spriteRenderer.sprite = sprite;
 

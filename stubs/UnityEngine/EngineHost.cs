@@ -219,6 +219,23 @@ namespace UnityEngine
 		}
 
 		/// <summary>
+		/// A key pressed now and held until ReleaseKey: GetKeyDown is true this frame, GetKey until
+		/// the release.
+		/// </summary>
+		public static void HoldKey(KeyCode key)
+		{
+			Input.down.Add(key);
+			Input.held.Add(key);
+		}
+
+		public static void ReleaseKey(KeyCode key) => Input.held.Remove(key);
+
+		/// <summary>
+		/// The mouse wheel turned this frame (positive away from the user).
+		/// </summary>
+		public static void Scroll(float amount) => Input.mouseScrollDelta = new Vector2(0f, amount);
+
+		/// <summary>
 		/// A virtual button ("Context", "Select") pressed this frame.
 		/// </summary>
 		public static void PressButton(string buttonName) => Input.buttonsDown.Add(buttonName);

@@ -31,6 +31,7 @@ namespace UnityEngine
 		internal static readonly HashSet<string> buttonsDown = new HashSet<string>();
 
 		public static Vector3 mousePosition { get; internal set; }
+		public static Vector2 mouseScrollDelta { get; internal set; }
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -40,6 +41,7 @@ namespace UnityEngine
 		{
 			down.Clear();
 			buttonsDown.Clear();
+			mouseScrollDelta = Vector2.zero;
 			foreach (KeyCode key in tapped)
 				held.Remove(key);
 			tapped.Clear();
