@@ -26,6 +26,16 @@ namespace UnityEngine.Networking
 
 	public sealed class DownloadHandlerTexture : DownloadHandler
 	{
+		private readonly string url;
+
+		/// <summary>
+		/// The texture is named after the URL's path, as a file name names an imported one.
+		/// </summary>
+		internal DownloadHandlerTexture(string uri)
+		{
+			url = uri;
+		}
+
 		public Texture2D texture { get; private set; }
 
 		internal override bool Receive(byte[] body, bool success)
@@ -34,6 +44,8 @@ namespace UnityEngine.Networking
 			if (!success)
 				return false;
 			texture = Texture2D.FromImageBytes(body);
+			if (texture != null && url != null)
+				texture.name = new Uri(url).AbsolutePath;
 			return texture != null;
 		}
 
@@ -68,7 +80,7 @@ namespace UnityEngine.Networking
 
 	public static class UnityWebRequestTexture
 	{
-		public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerTexture() };
+		public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerTexture(uri) };
 	}
 
 	public static class UnityWebRequestMultimedia

@@ -24,6 +24,8 @@ namespace UnityEngine.UIElements
 			previous?.SendEvent(new PointerCaptureOutEvent { pointerId = pointerId });
 		}
 
+		public static VisualElement GetCapturingElement(this IPanel panel, int pointerId) => captures.TryGetValue(pointerId, out VisualElement current) && current.panel == panel ? current : null;
+
 		public static bool HasPointerCapture(this VisualElement handler, int pointerId) => captures.TryGetValue(pointerId, out VisualElement current) && current == handler;
 
 		public static void ReleasePointer(this VisualElement handler, int pointerId)
