@@ -121,7 +121,7 @@ namespace UnityPlayer
 					else
 						Console.WriteLine("drag <element> <dx> <dy>");
 					break;
-				case "key" when Enum.TryParse(words[1], true, out KeyCode key):
+				case "key" when words.Length > 1 && Enum.TryParse(words[1], true, out KeyCode key):
 					if (words.Length > 2 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float held))
 					{
 						EngineHost.HoldKey(heldKey = key);
