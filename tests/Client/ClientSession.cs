@@ -99,8 +99,16 @@ public sealed class ClientSession : IDisposable
                 sum += target.transform.rotation * vertex;
             EngineHost.SetMousePosition(Scene.Camera.WorldToScreenPoint(target.transform.position + (vertices.Length > 0 ? sum / vertices.Length : Vector3.zero)));
             return SelectionManager.Instance.CurrentHighlighted == target.GetComponent<ISelectable>();
-        }), "could not point at " + name);
+        }), $"could not point at {name}: {target?.transform.position}, {SelectionManager.Instance.CurrentHighlighted?.Name} highlighted");
         return target.GetComponent<ISelectable>();
+    }
+
+    /// <summary>Selects the tile (the player walks there) and waits until the player stands on it.</summary>
+    public void WalkTo(int x, int z)
+    {
+        Point($"Tile {x},{z} ");
+        EngineHost.PressButton("Select");
+        Assert.True(TickUntil(() => PlayGui.Instance.ActiveUnit.Tile is { } tile && tile.GridPosition.X == x && tile.GridPosition.Z == z, 20), $"could not walk to {x},{z}");
     }
 
     /// <summary>Presses the Context button on the image and picks the option starting with the text.</summary>
