@@ -87,21 +87,22 @@ public sealed class ClientSession : IDisposable
     /// <summary>Aims the mouse at the middle of the world image, as the player's `point` command does, until it is highlighted.</summary>
     public ISelectable Point(string name)
     {
-        GameObject target = null;
-        Assert.True(TickUntil(() =>
-        {
-            target = Image(name);
-            if (target == null)
-                return false;
-            Vector3[] vertices = target.GetComponent<MeshCollider>()?.sharedMesh?.vertices ?? new Vector3[0];
-            Vector3 sum = Vector3.zero;
-            foreach (Vector3 vertex in vertices)
-                sum += target.transform.rotation * vertex;
-            EngineHost.SetMousePosition(Scene.Camera.WorldToScreenPoint(target.transform.position + (vertices.Length > 0 ? sum / vertices.Length : Vector3.zero)));
-            return SelectionManager.Instance.CurrentHighlighted == target.GetComponent<ISelectable>();
-        }), $"could not point at {name}: {target?.transform.position}, {SelectionManager.Instance.CurrentHighlighted?.Name} highlighted");
-        return target.GetComponent<ISelectable>();
+        Assert.True(TryPoint(name, 15), $"could not point at {name}: {SelectionManager.Instance.CurrentHighlighted?.Name} highlighted");
+        return Image(name).GetComponent<ISelectable>();
     }
+
+    public bool TryPoint(string name, double seconds) => TickUntil(() =>
+    {
+        GameObject target = Image(name);
+        if (target == null)
+            return false;
+        Vector3[] vertices = target.GetComponent<MeshCollider>()?.sharedMesh?.vertices ?? new Vector3[0];
+        Vector3 sum = Vector3.zero;
+        foreach (Vector3 vertex in vertices)
+            sum += target.transform.rotation * vertex;
+        EngineHost.SetMousePosition(Scene.Camera.WorldToScreenPoint(target.transform.position + (vertices.Length > 0 ? sum / vertices.Length : Vector3.zero)));
+        return SelectionManager.Instance.CurrentHighlighted == target.GetComponent<ISelectable>();
+    }, seconds);
 
     /// <summary>Selects the tile (the player walks there) and waits until the player stands on it.</summary>
     public void WalkTo(int x, int z)

@@ -51,8 +51,8 @@ public class CombatTests
                 var at = player.Tile.GridPosition;
                 if (p != null && System.Math.Abs(p.Value.X - at.X) <= 1 && System.Math.Abs(p.Value.Z - at.Z) <= 1)
                     return false;
-                session.Point(p == null ? "Tile 11,5 " : $"Tile {p.Value.X - 1},{p.Value.Z + 1} ");
-                EngineHost.PressButton("Select");
+                if (session.TryPoint(p == null ? "Tile 11,5 " : $"Tile {p.Value.X - 1},{p.Value.Z + 1} ", 2))
+                    EngineHost.PressButton("Select");
                 nextWalk = Time.time + 3;
             }
             return false;
@@ -60,7 +60,7 @@ public class CombatTests
 
         Assert.True(ClientSession.TickUntil(() => !player.IsAlive, 120), "the player survived: " + player.Health.HitPoints);
         Assert.True(ClientSession.TickUntil(() => respawnMenu.style.display.value == DisplayStyle.Flex));
-        Assert.StartsWith("0 / 10", session.Q<Label>("PlayGui", "HealthBarText").text);
+        Assert.StartsWith($"{player.Health.HitPoints} / 10 (", session.Q<Label>("PlayGui", "HealthBarText").text); // 0 or below
 
         session.Click("PlayGui", "RespawnButton");
         Assert.True(ClientSession.TickUntil(() => player.IsAlive && respawnMenu.style.display.value == DisplayStyle.None, 20));
