@@ -37,6 +37,7 @@ public class ItemImage : MonoBehaviour, ISelectable
     private void Update()
     {
         transform.position = item.Position.Convert();
+        name = "Item " + item.Name;
     }
 
     public void OnHighlighted(SelectionEventArgs args)

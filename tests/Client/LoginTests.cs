@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -39,19 +38,6 @@ public class LoginTests : IDisposable
     private static T Q<T>(SceneBuilder.Scene scene, string screen, string name) where T : VisualElement
         => scene.Gui.transform.Find(screen).GetComponent<UIDocument>().rootVisualElement.Q<T>(name);
 
-    private static bool TickUntil(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (clock.Elapsed > TimeSpan.FromSeconds(15))
-                return false;
-            EngineHost.Tick(1f / 30f);
-            System.Threading.Thread.Sleep(5);
-        }
-        return true;
-    }
-
     [Fact]
     public void LoginScreen_ShowsVersionAndName_RefusesWrongPassword_ThenReturnLogsInAndConnects()
     {
@@ -66,14 +52,14 @@ public class LoginTests : IDisposable
         password.value = "wrong";
         Q<Button>(scene, "LoginGui", "LoginButton").SendEvent(new ClickEvent());
         Assert.False(password.enabledSelf);
-        Assert.True(TickUntil(() => message.text != "Logging in..."));
+        Assert.True(ClientSession.TickUntil(() => message.text != "Logging in..."));
         Assert.Equal("Invalid username or password.", message.text);
         Assert.True(username.enabledSelf && password.enabledSelf && Q<Button>(scene, "LoginGui", "LoginButton").enabledSelf);
 
         password.value = "player";
         password.SendEvent(new KeyDownEvent { keyCode = KeyCode.Return });
         var characterMenu = scene.Menus.transform.Find("CreateCharacterMenuGui").gameObject;
-        Assert.True(TickUntil(() => characterMenu.activeSelf), message.text);
+        Assert.True(ClientSession.TickUntil(() => characterMenu.activeSelf), message.text);
         Assert.False(scene.Gui.transform.Find("LoginGui").gameObject.activeSelf);
         VKClient.LogOut();
         EngineHost.Tick(1f / 30f);
