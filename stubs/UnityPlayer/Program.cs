@@ -183,10 +183,12 @@ namespace UnityPlayer
 		/// </summary>
 		private static VisualElement FindElement(string address, Func<VisualElement, bool> kind = null)
 		{
-			int hash = address.LastIndexOf('#');
-			int index = hash > 0 && int.TryParse(address.Substring(hash + 1), out int n) ? n - 1 : 0;
-			if (hash > 0 && index >= 0)
+			int hash = address.LastIndexOf('#'), index = 0;
+			if (hash > 0 && int.TryParse(address.Substring(hash + 1), out int n) && n > 0)
+			{
+				index = n - 1;
 				address = address.Substring(0, hash);
+			}
 			var elements = OpenDocuments().SelectMany(d => Visible(d.rootVisualElement)).Where(kind ?? (_ => true)).ToList();
 			var named = elements.Where(e => e.name == address).ToList();
 			return (named.Count > 0 ? named : elements.Where(e => Caption(e) == address).ToList()).ElementAtOrDefault(index);
