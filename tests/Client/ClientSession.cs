@@ -37,7 +37,8 @@ public sealed class ClientSession : IDisposable
         Q<TextField>("LoginGui", "UsernameInput").value = "player";
         Q<TextField>("LoginGui", "PasswordInput").value = "player";
         Click("LoginGui", "LoginButton");
-        Assert.True(TickUntil(() => IsOpen("CreateCharacterMenuGui")), "no character screen");
+        Assert.True(TickUntil(() => IsOpen("CreateCharacterMenuGui")), $"no character screen: {Q<Label>("LoginGui", "LoginMessage").text}\n"
+            + string.Join("\n", EngineHost.Logs.Where(l => l.Type != LogType.Log).Select(l => l.Message)) + "\nserver:\n" + Server.Output);
     }
 
     public void Build()

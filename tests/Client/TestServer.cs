@@ -16,6 +16,10 @@ namespace Tests.Client;
 public sealed class TestServer : IDisposable
 {
     private readonly Process process;
+    private readonly System.Text.StringBuilder output = new();
+
+    /// <summary>What the server has printed so far.</summary>
+    public string Output { get { lock (output) return output.ToString(); } }
 
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "vk-client-" + Guid.NewGuid().ToString("N"));
     public string ClientSettingsFile => Path.Combine(Folder, "client-settings.json");
@@ -41,8 +45,8 @@ public sealed class TestServer : IDisposable
         start.ArgumentList.Add(typeof(Settings).Assembly.Location);
         start.ArgumentList.Add(Path.Combine(Folder, "settings.json"));
         process = Process.Start(start);
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
+        process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+        process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
 
