@@ -50,19 +50,13 @@ public sealed class TestServer : IDisposable
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
 
+        // Ready once it says it listens (a probe connection could reach another listener on a reused port).
         var deadline = DateTime.UtcNow.AddSeconds(30);
-        while (true)
+        while (!Output.Contains("listening on"))
         {
-            try
-            {
-                using var client = new TcpClient();
-                client.Connect(IPAddress.Loopback, port);
-                return;
-            }
-            catch (SocketException) when (DateTime.UtcNow < deadline && !process.HasExited)
-            {
-                Thread.Sleep(100);
-            }
+            if (DateTime.UtcNow > deadline || process.HasExited)
+                throw new InvalidOperationException("the server stand-in did not start:\n" + Output);
+            Thread.Sleep(50);
         }
     }
 
