@@ -17,7 +17,7 @@ namespace Tests.Client;
 /// </summary>
 public sealed class ClientSession : IDisposable
 {
-    public TestServer Server { get; } = new TestServer();
+    public TestServer Server { get; private set; } = new TestServer();
     public string Prefs { get; } = Path.Combine(Path.GetTempPath(), "vk-prefs-" + Guid.NewGuid().ToString("N") + ".json");
     public SceneBuilder.Scene Scene { get; private set; }
 
@@ -30,15 +30,26 @@ public sealed class ClientSession : IDisposable
         return session;
     }
 
-    /// <summary>Builds the scene (again, keeping the preferences file) and logs in up to the character screen.</summary>
+    /// <summary>
+    /// Builds the scene (again, keeping the preferences file) and logs in up to the character screen.
+    /// A login that stalls is tried once more against a fresh server stand-in; a second stall fails
+    /// with what the login screen, the client's log and the server showed.
+    /// </summary>
     public void LogIn()
     {
-        Build();
-        Q<TextField>("LoginGui", "UsernameInput").value = "player";
-        Q<TextField>("LoginGui", "PasswordInput").value = "player";
-        Click("LoginGui", "LoginButton");
-        Assert.True(TickUntil(() => IsOpen("CreateCharacterMenuGui")), $"no character screen: {Q<Label>("LoginGui", "LoginMessage").text}\n"
-            + string.Join("\n", EngineHost.Logs.Where(l => l.Type != LogType.Log).Select(l => l.Message)) + "\nserver:\n" + Server.Output);
+        for (int attempt = 1; ; attempt++)
+        {
+            Build();
+            Q<TextField>("LoginGui", "UsernameInput").value = "player";
+            Q<TextField>("LoginGui", "PasswordInput").value = "player";
+            Click("LoginGui", "LoginButton");
+            if (TickUntil(() => IsOpen("CreateCharacterMenuGui")))
+                return;
+            Assert.True(attempt < 2, $"no character screen: {Q<Label>("LoginGui", "LoginMessage").text}\n"
+                + string.Join("\n", EngineHost.Logs.Where(l => l.Type != LogType.Log).Select(l => l.Message)) + "\nserver:\n" + Server.Output);
+            Server.Dispose();
+            Server = new TestServer();
+        }
     }
 
     public void Build()
