@@ -51,6 +51,8 @@ namespace MagnaliumEngine
 
 		private void Activate()
 		{
+			// Unsubscribing first keeps a repeated activation from storing each message twice.
+			Debug.MessageLogged -= OnDebugMessageLogged;
 			Debug.MessageLogged += OnDebugMessageLogged;
 			activated = true;
 		}

@@ -25,11 +25,12 @@ namespace MagnaliumEngine
             var power = args.Power;
 
             // Offsets come from a Random seeded like the noise, so the same seed and args always
-            // give the same map.
+            // give the same map. They stay small enough that a float still tells neighbouring
+            // cells of a map thousands of cells wide apart.
             var rng = new Random(seed);
             var offsets = new (float x, float y)[iterations];
             for (int i = 0; i < iterations; i++)
-                offsets[i] = (rng.Next(-100000, 100000), rng.Next(-100000, 100000));
+                offsets[i] = (rng.Next(-1000, 1000), rng.Next(-1000, 1000));
 
             for (int x = 0; x < width; x++)
             {

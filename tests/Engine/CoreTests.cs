@@ -55,6 +55,8 @@ public class NoiseTests
         Assert.Equal((0f, 1f), (map.Min(), map.Max()));
         Assert.Equal(map, Map(7, new()));
         Assert.NotEqual(map, Map(8, new()));
+        var wide = Noise.GenerateNoiseMap(800, 1, 7, new() { Iterations = 1 });
+        Assert.True(Enumerable.Range(1, 799).Count(x => wide[x, 0] == wide[x - 1, 0]) < 8, "neighbouring cells share samples");
     }
 
     [Fact]

@@ -35,6 +35,7 @@ public class DataFileTests
         Assert.Equal(new[] { "Datablocks/A.vkdb", "notes.txt" }, files.GetRelativeFilePaths(null, "*", true).Order());
         Assert.Equal(new[] { "Datablocks/A.vkdb" }, files.GetRelativeFilePaths("Datablocks"));
         Assert.Equal("Datablocks/A.vkdb", Assert.Single(files.GetEntries("Datablocks")).RelativePath);
+        files.WriteFile("BA.vkdb", [0]); // found first, but only ends with the name
         Assert.Equal("Datablocks/A.vkdb", files.FindRelativePath("A.vkdb"));
 
         Assert.True(files.AddDirectory("Empty"));
@@ -66,7 +67,9 @@ public class DataFileTests
         var files = new DataFileManager(Path.Combine(dir.Path, "root"));
         Assert.Throws<ArgumentException>(() => files.WriteFile("../x", new byte[1]));
         Assert.Throws<ArgumentException>(() => files.AddDirectory("../x"));
-        Assert.False(Path.Exists(Path.Combine(dir.Path, "x")));
+        Assert.Throws<ArgumentException>(() => files.WriteFile("../rootx/y", new byte[1])); // a sibling sharing the root's name
+        Assert.Throws<ArgumentException>(() => files.AddDirectory("../rootx"));
+        Assert.False(Path.Exists(Path.Combine(dir.Path, "x")) || Path.Exists(Path.Combine(dir.Path, "rootx")));
     }
 }
 

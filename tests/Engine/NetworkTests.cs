@@ -65,13 +65,15 @@ public class NetworkTests
             await connection.ConnectAsync(me, new Uri($"ws://127.0.0.1:{port}/")).WaitAsync(Timeout);
             var serverClient = await accepted.WaitAsync(Timeout);
 
+            var big = Enumerable.Range(0, 10_000).Select(i => (byte)(i * 7)).ToArray(); // several 4096-byte frames
+            await me.SendCommand(new MagnaliumEngine.Net.Client.CommandToServer("Big", w => { w.Write(big.Length); w.Write(big); }));
+            Assert.Equal(big, await onServer.Big.Task.WaitAsync(Timeout));
             await me.SendCommand(new MagnaliumEngine.Net.Client.CommandToServer("Hello", w => { w.Write("hi"); w.Write(42); }));
             Assert.Equal(("hi", 42), await onServer.Hello.Task.WaitAsync(Timeout));
 
             serverClient.SendCommand("Pong", (w, ctx) => w.Write("pong"));
             Assert.Equal("pong", await onClient.Pong.Task.WaitAsync(Timeout));
 
-            var big = Enumerable.Range(0, 10_000).Select(i => (byte)(i * 7)).ToArray(); // several 4096-byte frames
             serverClient.SendCommand("Big", (w, ctx) => { w.Write(big.Length); w.Write(big); });
             Assert.Equal(big, await onClient.Big.Task.WaitAsync(Timeout));
 

@@ -29,8 +29,9 @@ public class DataFileManager
     public DataFileManager(string rootFilePath)
     {
         path = rootFilePath;
-        // Resolved once, so every containment check compares against the same absolute root.
-        fileDirectoryFullPath = Path.GetFullPath(path);
+        // Resolved once, without a trailing separator, so every containment check compares
+        // against the same absolute root.
+        fileDirectoryFullPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
     }
 
     /// <summary>
@@ -43,9 +44,9 @@ public class DataFileManager
         // root. A null argument resolves to the root itself.
         var path = Path.GetFullPath(Path.Combine(this.path, relativeFilePath ?? string.Empty));
 
-        // This is a plain string-prefix test, so a sibling folder whose name starts with the root
-        // name also passes. The comparison ignores case.
-        if (!path.StartsWith(fileDirectoryFullPath, StringComparison.OrdinalIgnoreCase))
+        // Both sides end in a separator, so a sibling folder whose name starts with the root name
+        // does not pass. The comparison ignores case.
+        if (!(path + Path.DirectorySeparatorChar).StartsWith(fileDirectoryFullPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             throw new ArgumentException("File must be inside of file manager directory", nameof(relativeFilePath));
 
         return path.Trim();
@@ -209,9 +210,8 @@ public class DataFileManager
         var directoryName = Path.GetDirectoryName(fileName);
         fileName = Path.GetFileName(fileName);
 
-        // The leading wildcard also matches names that merely end with the given name, and
-        // subfolders are searched.
-        var foundFiles = GetRelativeFilePaths(directoryName, "*" + fileName, true);
+        // Only the given name (or the caller's own wildcards) matches, and subfolders are searched.
+        var foundFiles = GetRelativeFilePaths(directoryName, fileName, true);
 
         if (foundFiles.Length == 0)
             return null;
@@ -292,10 +292,10 @@ public class DataFileManager
     /// <returns>True if the directory was successfully created. Throws an exception if it already exists or lies outside the file manager directory.</returns>
     public bool AddDirectory(string directoryName)
     {
-        // Repeats the containment rule from GetFullPath, so the same prefix caveat applies.
+        // Repeats the containment rule from GetFullPath.
         var path = Path.GetFullPath(Path.Combine(this.path, directoryName));
 
-        if (!path.StartsWith(fileDirectoryFullPath, StringComparison.OrdinalIgnoreCase))
+        if (!(path + Path.DirectorySeparatorChar).StartsWith(fileDirectoryFullPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             throw new ArgumentException("Directory must be inside of file manager directory", nameof(directoryName));
 
         if (Directory.Exists(path))

@@ -53,9 +53,8 @@ public class DatablockCollection
 
     public Datablock? Fetch(Type datablockType, string datablockName)
     {
-        // Passing true creates an empty per-type dictionary as a side effect, so the null check
-        // below never triggers.
-        var dict = GetDatablockDictionary(datablockType, true);
+        // Passing false creates no empty per-type dictionary for a type never stored.
+        var dict = GetDatablockDictionary(datablockType, false);
 
         if (dict is null)
             return null;

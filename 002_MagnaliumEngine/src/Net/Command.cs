@@ -107,12 +107,12 @@ namespace MagnaliumEngine.Net
             var method = result.Route.Method;
             var parameters = method.GetParameters();
 
-            // The parameter check goes in order: no parameters, then a BinaryReader first
+            // The parameter check goes in order: no parameters, then a single BinaryReader
             // parameter (it gets only the payload), then a single parameter that accepts the
             // command object.
             if (parameters.Length == 0)
                 method.Invoke(host, Array.Empty<object>());
-            else if (parameters[0].ParameterType == typeof(BinaryReader))
+            else if (parameters.Length == 1 && parameters[0].ParameterType == typeof(BinaryReader))
                 method.Invoke(host, new object[] { command.Reader });
             else if (parameters.Length == 1 && parameters[0].ParameterType.IsAssignableFrom(command.GetType()))
                 method.Invoke(host, new object[] { command });

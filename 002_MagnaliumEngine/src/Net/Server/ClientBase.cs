@@ -67,8 +67,7 @@ namespace MagnaliumEngine.Net.Server
         public async Task Disconnect(string reason = null)
         {
             await Connection.Disconnect(reason);
-            // Disconnected always passes null, whatever reason was given.
-            Disconnected?.Invoke(null);
+            Disconnected?.Invoke(reason);
         }
     }
 

@@ -33,7 +33,7 @@ namespace MagnaliumEngine.Net.Server
         {
             try
             {
-                clients.Add(client);
+                lock (clients) clients.Add(client);
                 client.CommandReceived += OnCommandReceived;
                 ClientConnected?.Invoke(client);
                 client.HandleConnection(this);
@@ -48,7 +48,7 @@ namespace MagnaliumEngine.Net.Server
             finally
             {
                 client.Disconnect("Connection closed.");
-                clients.Remove(client);
+                lock (clients) clients.Remove(client);
                 client.CommandReceived -= OnCommandReceived;
                 ClientDisconnected?.Invoke(client);
             }

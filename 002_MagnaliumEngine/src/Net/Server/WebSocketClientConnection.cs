@@ -28,23 +28,26 @@ namespace MagnaliumEngine.Net.Server
         /// </summary>
         protected override CommandToServer ProcessCommand(IServer server, IClient client)
         {
-            // Only one receive is made, so a message longer than 4096 bytes or split over several
-            // frames is cut off.
+            // Receives are repeated until the end of the message, so a message longer than 4096
+            // bytes or split over several frames is read whole.
             var buffer = new ArraySegment<byte>(new byte[BUFFER_SIZE]);
             var ms = new MemoryStream();
             var reader = new BinaryReader(ms);
 
-            var receiveResult = webSocket.ReceiveAsync(buffer, CancellationToken.None).GetAwaiter().GetResult();
-            if (receiveResult.MessageType == WebSocketMessageType.Close) return null;
-
-            ms.SetLength(0);
-            ms.Write(buffer.Array, buffer.Offset, receiveResult.Count);
+            WebSocketReceiveResult receiveResult;
+            do
+            {
+                receiveResult = webSocket.ReceiveAsync(buffer, CancellationToken.None).GetAwaiter().GetResult();
+                if (receiveResult.MessageType == WebSocketMessageType.Close) return null;
+                ms.Write(buffer.Array, buffer.Offset, receiveResult.Count);
+            }
+            while (!receiveResult.EndOfMessage);
             ms.Position = 0;
 
             // The name comes first on the wire; the reader is left just past it, at the start of
             // the payload, for the handler.
             var commandName = reader.ReadString();
-            if (DebugTraffic) Debug.Log($"<< (#{client.InstanceId}) {commandName} ({receiveResult.Count} bytes)");
+            if (DebugTraffic) Debug.Log($"<< (#{client.InstanceId}) {commandName} ({ms.Length} bytes)");
 
             return new CommandToServer(client, server, commandName, reader);
         }
