@@ -60,6 +60,7 @@ public class DialogueTests
         root.AddHandler(new SingleLineReader("Welcome, traveller.", "greet", "Hello"));
         var secret = new SingleLineReader("The key is under the mat.", "secret", "Any secrets?");
         secret.AddCondition(new DialogueCondition((p, i) => i.Unit.Inventory.GetItemCount("Badge") > 0, (p, i) => DialogueNode.Respond(i, "I don't know you.")));
+        secret.AddHandler(new SingleLineReader("Behind the well.", "deeper", "Where else?"));
         root.AddHandler(secret);
         root.AddHandler(new DialogueNode("unlabelled"));
         npc.GetComponent<NonPlayerCharacter>().DialogueHandler = root;
@@ -74,6 +75,8 @@ public class DialogueTests
         Assert.Equal("DialogueGui", Assert.Single(client.ClosedGuis));
         Fx.Talk(player, npc, client, "nonsense");
         Assert.Equal("Invalid dialogue option: nonsense", client.LastMessage);
+        Fx.Talk(player, npc, client, "deeper"); // below the locked secret
+        Assert.Equal("Invalid dialogue option: deeper", client.LastMessage);
 
         player.Inventory.AddItem(Fx.Item(Fx.ItemType("Badge")));
         Fx.Talk(player, npc, client);
@@ -143,5 +146,13 @@ public class DialogueTests
         var sword = smith.Inventory.GetItem("IronSword");
         Assert.Same(swordStats, sword.GetComponent<MeleeWeaponItem>().TypeData);
         Assert.Equal(8, smith.GetBestMeleeWeapon().BaseMaximumDamage);
+
+        // An action restored from a save holds only its target's id, and still reaches the forge.
+        UnitInteractAction.Set(client, smith, new MagnaliumEngine.Net.Server.CommandToServer(client, server, "Interact", null), forge, "Activate");
+        smith.Actions.Deserialize(Fx.Reader(w => smith.Actions.Serialize(w, null)), null);
+        UnitInteractionResult restored = null;
+        ((UnitInteractAction)smith.Actions.Current).InteractionCompleted += r => restored = r;
+        world.AdvanceTime(TimeSpan.FromSeconds(1));
+        Assert.True(restored?.IsSuccess);
     }
 }

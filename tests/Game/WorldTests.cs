@@ -101,6 +101,7 @@ public class WorldTests
 
             var cubeNeighbours = Enumerable.Range(0, 6).Select(i => cube.GetNeighbor(i).ToGridPosition());
             Assert.True(cubeNeighbours.ToHashSet().SetEquals(grid.GetNeighborPositions(p, includeOutOfBounds: true)), $"neighbours of {p}");
+            Assert.All(grid.GetPositions(), o => Assert.Equal(cube.Distance(HexCubeCoordinate.FromGridPosition(o)), p.DistanceTo(o)));
         }
 
         var centre = new HexCubeCoordinate(0, 0, 0);

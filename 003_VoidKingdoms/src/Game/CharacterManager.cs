@@ -108,9 +108,9 @@ namespace VoidKingdoms.Game
             string fileName = GetCharacterFileName(character.Name);
             dataFileManager.WriteFile(fileName, ms.ToArray());
 
-            // An entry already under this name is not replaced, so saving a different object with
-            // the same name keeps the cached one.
-            if (!characters.ContainsKey(character.Name))
+            // A different object saved under a cached name replaces the cached one; SaveAll's own
+            // saves leave the cache it walks untouched.
+            if (Fetch(character.Name) != character)
                 characters[character.Name] = character;
         }
 

@@ -80,7 +80,9 @@ namespace VoidKingdoms.Game
             // null and this root node is used.
             if (interaction.Reader is not null && interaction.Reader.BaseStream.Position < interaction.Reader.BaseStream.Length) response = interaction.Reader.ReadString();
 
-            DialogueNode node = FindNode(response);
+            // Only branches whose conditions are met are searched, so a locked node's children
+            // can't be reached by sending their keyword directly.
+            DialogueNode node = FindNode(response, n => n.ConditionsMet(dialogueProvider, interaction));
 
             // check for null node
             if (node is null)
@@ -104,7 +106,7 @@ namespace VoidKingdoms.Game
             node.Processed?.Invoke(dialogueProvider, interaction);
         }
 
-        public DialogueNode FindNode(string keyword)
+        public DialogueNode FindNode(string keyword, Func<DialogueNode, bool> canSearchChildren = null)
         {
             // A null or blank keyword means this node itself.
             if (string.IsNullOrWhiteSpace(keyword)) return this;
@@ -124,6 +126,7 @@ namespace VoidKingdoms.Game
                 if (current.keyword == keyword) return current;
 
                 visited.Add(current);
+                if (canSearchChildren is not null && !canSearchChildren(current)) continue;
 
                 foreach (DialogueNode child in current.childNodes)
                 {

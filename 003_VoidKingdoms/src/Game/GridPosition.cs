@@ -55,13 +55,14 @@ namespace VoidKingdoms.Game
         }
 
         /// <summary>
-        /// Worked example: (0,0) to (1,2) gives dH = |0 - 0| + |0 - (-3)| = 3 and dV = 2, so the
-        /// result is (3 + 2) / 2 = 2.
+        /// Rows are converted to cube coordinates as HexCubeCoordinate.FromGridPosition does. Worked
+        /// example: (0,0) to (1,2) gives dH = |0 - 0| + |0 - (-2)| = 2 and dV = 2, so the result is
+        /// (2 + 2) / 2 = 2.
         /// </summary>
         public int DistanceTo(GridPosition other)
         {
-            int a1 = X - Z / 2, b1 = other.X - other.Z / 2;
-            int a2 = -X - Z, b2 = -other.X - other.Z;
+            int a1 = X - (Z + (Z & 1)) / 2, b1 = other.X - (other.Z + (other.Z & 1)) / 2;
+            int a2 = -a1 - Z, b2 = -b1 - other.Z;
 
             int dH = Math.Abs(a1 - b1) + Math.Abs(a2 - b2);
             int dV = Math.Abs(Z - other.Z);

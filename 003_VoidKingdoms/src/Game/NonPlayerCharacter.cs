@@ -50,6 +50,8 @@ namespace VoidKingdoms.Game
 
                 Avatar?.Deserialize(reader, ctx);
             }
+            else
+                Avatar = null;
         }
 
         /// <summary>

@@ -69,6 +69,7 @@ namespace VoidKingdoms.Game
                         {
                             Debug.LogWarning($"StarForge interaction could not find {nameof(ItemTypeData)}: IronIngot");
                             DialogueNode.Respond(interaction, $"The {Name} is currently misconfigured, please try again later.");
+                            interaction.Unit.Inventory.AddItem(ironOre, true);
                             return;
                         }
 
@@ -99,7 +100,7 @@ namespace VoidKingdoms.Game
                             return;
 
                         // Same order as smelting: the ingots are taken first and the sword data is
-                        // checked afterwards.
+                        // checked afterwards; missing data gives the ingots back.
                         Item ironIngot = interaction.Unit.Inventory.TakeItems("IronIngot", 2);
                         if (ironIngot == null)
                             return;
@@ -109,17 +110,18 @@ namespace VoidKingdoms.Game
                         {
                             Debug.LogWarning($"StarForge interaction could not find {nameof(ItemTypeData)}: IronSword");
                             DialogueNode.Respond(interaction, $"The {Name} is currently misconfigured; please try again later.");
+                            interaction.Unit.Inventory.AddItem(ironIngot, true);
                             return;
                         }
 
                         // A sword needs two datablocks with the same name: the item type and its
-                        // melee stats. Either one missing stops the craft after the ingots are
-                        // gone.
+                        // melee stats. Either one missing stops the craft and gives the ingots back.
                         MeleeWeaponTypeData meleeData = interaction.Client.Server.DatablockCollection.Fetch<MeleeWeaponTypeData>("IronSword");
                         if (meleeData == null)
                         {
                             Debug.LogWarning($"StarForge interaction could not find {nameof(MeleeWeaponTypeData)}: IronSword");
                             DialogueNode.Respond(interaction, $"The {Name} is currently misconfigured; please try again later.");
+                            interaction.Unit.Inventory.AddItem(ironIngot, true);
                             return;
                         }
 

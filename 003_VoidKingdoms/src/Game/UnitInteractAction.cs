@@ -146,9 +146,8 @@ namespace VoidKingdoms.Game
                 return;
             }
 
-            // This reads the field rather than InteractTarget, so a target restored from a save is
-            // never resolved here and the action gives up on its first step.
-            if (interactTarget == null)
+            // Reading InteractTarget resolves a target restored from a save by its id.
+            if (InteractTarget == null)
             {
                 // Our target has been lost
                 Debug.Log($"{Unit.Name} target lost: {interactTargetId}");
@@ -211,8 +210,8 @@ namespace VoidKingdoms.Game
             if (options.Count == 1)
                 return options[0].Execute(interaction);
 
-            // Every matching option runs, and the result is a collection whose IsSuccess keeps the
-            // default of false.
+            // Every matching option runs, and the result is a collection that succeeds when every
+            // option succeeded.
             var results = new List<UnitInteractionResult>();
             foreach (var option in options)
                 results.Add(option.Execute(interaction));
@@ -224,6 +223,8 @@ namespace VoidKingdoms.Game
             public UnitInteractionResultCollection(List<UnitInteractionResult> results)
             {
                 Results = results;
+                IsSuccess = results.All(r => r.IsSuccess);
+                ResultDescription = string.Join("\n", results.Select(r => r.ResultDescription).Where(d => !string.IsNullOrWhiteSpace(d)));
             }
 
             public IReadOnlyList<UnitInteractionResult> Results { get; private set; }
