@@ -65,11 +65,11 @@ namespace VoidKingdoms.Game
                     return null;
                 }
 
-                // Only tile features are looked up by id, so a restored target that is not a tile
-                // feature resolves to null.
+                // The world picks the manager by the id's type, so a restored unit, item or tile
+                // feature is found alike.
                 return interactTarget = 
                     interactTargetId.HasValue ? 
-                    Unit.World.TileFeatureManager.GetTileFeature(interactTargetId.Value) :
+                    Unit.World.GetWorldObject(interactTargetId.Value) :
                     null;
             }
 
