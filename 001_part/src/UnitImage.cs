@@ -127,7 +127,7 @@ public class UnitImage : MonoBehaviour, ISelectable
 	{
 		if (spriteRenderer.sprite == null)
 		{
-			spriteCollider.sharedMaterial = null;
+			spriteCollider.sharedMesh = null;
 			return;
 		}
 

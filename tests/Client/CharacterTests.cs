@@ -63,4 +63,15 @@ public class CharacterTests
         Assert.Equal(256, session.Images().Count(g => g.GetComponent<GridTileImage>() != null));
         Assert.Equal(session.Image("Unit player").GetComponent<UnitImage>().Unit, PlayGui.Instance.ActiveUnit);
     }
+
+    [Fact]
+    public void UnitImage_WhoseSpriteIsCleared_LosesItsShape()
+    {
+        using var session = ClientSession.Enter();
+        var rat = session.Image("Unit rat");
+        var collider = rat.GetComponent<MeshCollider>();
+        Assert.True(ClientSession.TickUntil(() => collider.sharedMesh != null), "no collision mesh");
+        rat.GetComponent<UnitImage>().SetSprite(null);
+        Assert.Null(collider.sharedMesh);
+    }
 }
