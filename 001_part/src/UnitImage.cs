@@ -341,7 +341,7 @@ public class UnitImage : MonoBehaviour, ISelectable
 		// streak.
 		spriteCollider.enabled = true;
 		positionMarkerTrailRenderer.Clear();
-		positionMarkerTrailRenderer.enabled = false;
+		positionMarkerTrailRenderer.enabled = true;
 	}
 	
 	public void FadeOut()

@@ -65,6 +65,13 @@ public class CharacterTests
     }
 
     [Fact]
+    public void UnitImages_ShowTheirPositionMarkerTrail()
+    {
+        using var session = ClientSession.Enter();
+        Assert.True(session.Image("Unit rat").GetComponentInChildren<TrailRenderer>().enabled, "the position marker's trail is off");
+    }
+
+    [Fact]
     public void UnitImage_WhoseSpriteIsCleared_LosesItsShape()
     {
         using var session = ClientSession.Enter();
