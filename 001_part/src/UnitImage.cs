@@ -90,10 +90,11 @@ public class UnitImage : MonoBehaviour, ISelectable
 		float flashAmount = 1;
 		while (flashAmount > 0)
 		{
-			spriteRenderer.color = new Color(1, 1 - flashAmount, 1 - flashAmount);
+			spriteRenderer.color = new Color(1, 1 - flashAmount, 1 - flashAmount, curFade);
 			flashAmount -= fadeRate * Time.deltaTime;
 			yield return new WaitForEndOfFrame();
 		}
+		spriteRenderer.color = new Color(1, 1, 1, curFade);
 	}
 
 	public void SetUnit(Unit unit)
