@@ -61,6 +61,8 @@ public class DialogueGui : SingletonGui<DialogueGui>
     private void OnDisable()
     {
         SingletonGui<PlayGui>.Show();
+        // OnEnable makes a new texture on every open.
+        Destroy(blurRenderTexture);
     }
 
     /// <summary>

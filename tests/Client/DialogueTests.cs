@@ -44,4 +44,19 @@ public class DialogueTests
         Say(session, "[Smelt ore]");
         Assert.True(ClientSession.TickUntil(() => PlayGui.Instance.ActiveUnit.Inventory.GetItems().Any(i => i.TypeData.Name == "IronIngot"), 20), Lines(session));
     }
+
+    [Fact]
+    public void ClosingTheDialogue_ReleasesItsBackdropTexture()
+    {
+        using var session = ClientSession.Enter();
+        session.Point("Unit Elder");
+        EngineHost.PressButton("Select");
+        Assert.True(ClientSession.TickUntil(() => session.IsOpen("DialogueGui"), 20), "no dialogue");
+        var backdrop = session.Q<VisualElement>("DialogueGui", "Background").style.backgroundImage.value.renderTexture;
+        Assert.True(backdrop);
+
+        Say(session, "Goodbye.");
+        Assert.True(ClientSession.TickUntil(() => !session.IsOpen("DialogueGui")), Lines(session));
+        Assert.False(backdrop, "the closed dialogue kept its render texture");
+    }
 }
