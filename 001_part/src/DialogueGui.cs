@@ -61,8 +61,9 @@ public class DialogueGui : SingletonGui<DialogueGui>
     private void OnDisable()
     {
         SingletonGui<PlayGui>.Show();
-        // OnEnable makes a new texture on every open.
+        // OnEnable makes a new texture and material on every open.
         Destroy(blurRenderTexture);
+        Destroy(blurMaterial);
     }
 
     /// <summary>
