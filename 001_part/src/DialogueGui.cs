@@ -86,6 +86,8 @@ public class DialogueGui : SingletonGui<DialogueGui>
 
             optionButton.RegisterCallback<ClickEvent>(async click =>
             {
+                click.StopPropagation();
+
                 // Falls back to "You" when there is no control unit.
                 var message = $"{VKClient.GetControlUnit()?.Name ?? "You"}: {option.Label}";
                 // The line is echoed locally before the interaction is sent, so it appears at
@@ -97,8 +99,6 @@ public class DialogueGui : SingletonGui<DialogueGui>
                     menu.DialogueProviderId,
                     menu.InteractionName, 
                     writer => writer.Write(option.Keyword));
-
-                click.StopPropagation();
             });
 
             optionContainer.Add(optionButton);
