@@ -76,12 +76,22 @@ public class CreateCharacterMenuGui : MenuBase<CreateCharacterMenuGui>
 			// Set before the await so OnClosed does not log out while the create request is in
 			// flight or after Close below.
 			continuing = true;
-			await VKClient.SendCommand("RequestCreateCharacter", ei =>
+			try
 			{
-				// @Volatile
-				ei.Write((byte)selectedSex);
-				GetAvatar().Serialize(ei, VKClient.TransmitToServerContext);
-			});
+				await VKClient.SendCommand("RequestCreateCharacter", ei =>
+				{
+					// @Volatile
+					ei.Write((byte)selectedSex);
+					GetAvatar().Serialize(ei, VKClient.TransmitToServerContext);
+				});
+			}
+			catch (Exception e)
+			{
+				// The request failed, so the menu stays open and a later cancel still logs out.
+				continuing = false;
+				Debug.LogError("Could not create the character: " + e.Message);
+				return;
+			}
 			Close();
 		});
 		// Reset on every enable so a previous successful Continue doesn't suppress logout on a

@@ -50,6 +50,21 @@ public class CharacterTests
     }
 
     [Fact]
+    public void CreateCharacter_ContinueFailing_ThenCancel_LogsOut()
+    {
+        using var session = new ClientSession();
+        session.LogIn();
+        session.Server.Dispose();
+        int logs = EngineHost.Logs.Count;
+        session.Click("CreateCharacterMenuGui", "ContinueButton");
+        Assert.True(ClientSession.TickUntil(() => EngineHost.Logs.Skip(logs).Any(l => l.Type != LogType.Log)), "Continue did not fail");
+        Assert.True(session.IsOpen("CreateCharacterMenuGui"));
+        session.Click("CreateCharacterMenuGui", "CancelButton");
+        EngineHost.Tick(1f / 30f);
+        Assert.True(session.IsOpen("LoginGui"));
+    }
+
+    [Fact]
     public void EnterWorld_ShowsPlayerPanelAndWorldImages()
     {
         using var session = ClientSession.Enter();
