@@ -171,19 +171,27 @@ public class UnitInfoPanel : MonoBehaviour
 
     private async Awaitable LoadAvatarImage(string characterName)
     {
+        Unit unit = this.unit;
         // Reads the inline style width; the avatar is requested at that pixel size.
         float intendedWidth = this.portraitImage.style.width.value.value;
         Sprite sprite = await this.assetLoader.DownloadAvatarAsync(characterName, (int)intendedWidth);
         // Assigns after the end of the frame so the style change lands outside the current UI
         // update.
         await Awaitable.EndOfFrameAsync();
+        // Stopping the coroutine does not end this method, so a load for an earlier unit ends
+        // here.
+        if (this.unit != unit)
+            return;
         this.portraitImage.style.backgroundImage = Background.FromSprite(sprite);
     }
 
     private async Awaitable LoadSpriteImage(string spriteName)
     {
+        Unit unit = this.unit;
         Sprite sprite = await this.assetLoader.FetchSpriteAsync(spriteName);
         await Awaitable.EndOfFrameAsync();
+        if (this.unit != unit)
+            return;
         this.portraitImage.style.backgroundImage = Background.FromSprite(sprite);
     }
 }
