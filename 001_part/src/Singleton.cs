@@ -9,9 +9,9 @@ public abstract class Singleton<T> : MonoBehaviour where T : Singleton<T>
     {
         get
         {
-            // The search runs only until an instance is found; if no instance is found, each later
-            // access searches again and logs a warning.
-            if (!instantiated)
+            // The search runs only until an instance is found, and again once it is destroyed; if no
+            // instance is found, each later access searches again and logs a warning.
+            if (!instantiated || instance == null)
             {
                 // Inactive objects are also found, so an instance can be returned before its Awake
                 // has run.
@@ -29,7 +29,7 @@ public abstract class Singleton<T> : MonoBehaviour where T : Singleton<T>
     protected virtual void Awake()
     {
         // A second instance removes only this component and keeps the existing instance.
-        if (instantiated && instance != this)
+        if (instantiated && instance != null && instance != this)
         {
             Destroy(this);
             Debug.LogError($"{GetType().Name} instance already created.");

@@ -77,4 +77,26 @@ public class LoginTests : IDisposable
         Assert.Equal("Please enter a username and password.", Q<Label>(scene, "LoginGui", "LoginMessage").text);
         Assert.True(Q<Button>(scene, "LoginGui", "LoginButton").enabledSelf);
     }
+
+    private class Probe : Singleton<Probe> { }
+
+    [Fact]
+    public void Singleton_MadeAgainAfterTheFirstWasDestroyed_IsTheNewOne()
+    {
+        EngineHost.Reset();
+        EngineHost.EchoLog = false;
+        var first = new GameObject("first").AddComponent<Probe>();
+        Assert.Same(first, Probe.Instance);
+        UnityEngine.Object.Destroy(first.gameObject);
+
+        var second = new GameObject("second").AddComponent<Probe>();
+        Assert.True(second, "the new instance destroyed itself");
+        Assert.Same(second, Probe.Instance);
+        UnityEngine.Object.Destroy(second.gameObject);
+
+        var hidden = new GameObject("third");
+        hidden.SetActive(false);
+        var third = hidden.AddComponent<Probe>();
+        Assert.Same(third, Probe.Instance);
+    }
 }
