@@ -113,6 +113,9 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 		UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(url);
 		await webRequest.SendWebRequest();
+		// A failed download gives null, which the caches mark as Failed.
+		if (webRequest.result != UnityWebRequest.Result.Success)
+			return null;
 		return DownloadHandlerTexture.GetContent(webRequest);
 	}
 
@@ -154,6 +157,8 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 	public async Awaitable<Sprite> DownloadSpriteAsync(string url)
 	{
 		Texture2D texture = await this.DownloadTextureAsync(url);
+		if (texture == null)
+			return null;
 		Rect rect = new Rect(0f, 0f, (float)texture.width, (float)texture.height);
 		// The pivot is at bottom centre. Pixels per unit is the texture width, so every sprite is
 		// one unit wide: a 512x256 texture gives a 1 x 0.5 unit sprite.
@@ -273,6 +278,8 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		
 		UnityWebRequest uwr = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.OGGVORBIS);
 		await uwr.SendWebRequest();
+		if (uwr.result != UnityWebRequest.Result.Success)
+			return null;
 		return DownloadHandlerAudioClip.GetContent(uwr);
 	}
 

@@ -96,4 +96,20 @@ public class CharacterTests
         rat.GetComponent<UnitImage>().SetSprite(null);
         Assert.Null(collider.sharedMesh);
     }
+
+    private static AssetLoader LoaderWithTheServerGone(ClientSession session)
+    {
+        session.LogIn();
+        session.Server.Dispose();
+        return Object.FindFirstObjectByType<AssetLoader>(FindObjectsInactive.Include);
+    }
+
+    [Fact]
+    public void Sprite_WithTheServerGone_LoadsAsNothing()
+    {
+        using var session = new ClientSession();
+        var sprite = LoaderWithTheServerGone(session).FetchSpriteAsync("units/rat.png");
+        Assert.True(ClientSession.TickUntil(() => sprite.IsCompleted));
+        Assert.Null(sprite.GetAwaiter().GetResult());
+    }
 }
