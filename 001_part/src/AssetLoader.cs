@@ -102,8 +102,9 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 	public async Awaitable<Texture2D> InstantiateTextureAsync(string textureRelativeFilePath)
 	{
 		// This returns a copy, so the caller can change or destroy it without touching the cached
-		// texture.
-		return Object.Instantiate<Texture2D>(await this.FetchTextureAsync(textureRelativeFilePath));
+		// texture. A texture that failed to load gives null.
+		Texture2D texture = await this.FetchTextureAsync(textureRelativeFilePath);
+		return texture == null ? null : Object.Instantiate<Texture2D>(texture);
 	}
 
 	public async Awaitable<Texture2D> DownloadTextureAsync(string url)
@@ -130,7 +131,8 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 	public async Awaitable<Sprite> InstantiateSpriteAsync(string spriteRelativeFilePath)
 	{
-		return Object.Instantiate<Sprite>(await this.FetchSpriteAsync(spriteRelativeFilePath));
+		Sprite sprite = await this.FetchSpriteAsync(spriteRelativeFilePath);
+		return sprite == null ? null : Object.Instantiate<Sprite>(sprite);
 	}
 
 	public async Awaitable<Sprite> FetchAvatarAsync(string username, int size = 512)
@@ -151,7 +153,8 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 	public async Awaitable<Sprite> InstantiateAvatarAsync(string spriteRelativeFilePath)
 	{
-		return Object.Instantiate<Sprite>(await this.FetchAvatarAsync(spriteRelativeFilePath));
+		Sprite sprite = await this.FetchAvatarAsync(spriteRelativeFilePath);
+		return sprite == null ? null : Object.Instantiate<Sprite>(sprite);
 	}
 
 	public async Awaitable<Sprite> DownloadSpriteAsync(string url)
@@ -167,11 +170,15 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 	public async Awaitable<GameObject> InstantiateModelAsync(string modelName, Transform parentTransform)
 	{
-		GameObject model = Object.Instantiate<GameObject>(await this.modelPrefabs.FetchAsset(modelName, async () =>
+		GameObject prefab = await this.modelPrefabs.FetchAsset(modelName, async () =>
 		{
 			string url = VKClient.GetStaticDataUrl("models/" + modelName + ".glb");
 			return await this.DownloadModelAsync(url);
-		}), parentTransform);
+		});
+		// A model that failed to download or import is cached as null, and there is nothing to copy.
+		if (prefab == null)
+			return null;
+		GameObject model = Object.Instantiate<GameObject>(prefab, parentTransform);
 		// The cached root is kept inactive, so only this copy is activated and the prefab itself
 		// never shows in the scene.
 		model.SetActive(true);

@@ -112,4 +112,16 @@ public class CharacterTests
         Assert.True(ClientSession.TickUntil(() => sprite.IsCompleted));
         Assert.Null(sprite.GetAwaiter().GetResult());
     }
+
+    [Fact]
+    public void ModelAndSpriteCopies_WithTheServerGone_AreNothing()
+    {
+        using var session = new ClientSession();
+        var loader = LoaderWithTheServerGone(session);
+        var model = loader.InstantiateModelAsync("Portal", loader.transform);
+        var sprite = loader.InstantiateSpriteAsync("units/rat.png");
+        Assert.True(ClientSession.TickUntil(() => model.IsCompleted && sprite.IsCompleted));
+        Assert.Null(model.GetAwaiter().GetResult());
+        Assert.Null(sprite.GetAwaiter().GetResult());
+    }
 }
