@@ -112,7 +112,7 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		if (this.debugDownloadUrls)
 			Debug.Log("Downloading texture: " + url);
 
-		UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(url);
+		using UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(url);
 		await webRequest.SendWebRequest();
 		// A failed download gives null, which the caches mark as Failed.
 		if (webRequest.result != UnityWebRequest.Result.Success)
