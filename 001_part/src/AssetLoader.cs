@@ -190,7 +190,7 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		if (this.debugDownloadUrls)
 			Debug.Log("Downloading model: " + url);
 
-		UnityWebRequest uwr = UnityWebRequest.Get(url);
+		using UnityWebRequest uwr = UnityWebRequest.Get(url);
 		await uwr.SendWebRequest();
 		GltfImport gltfImport = new GltfImport(null, null, null, null);
 		if (!await gltfImport.LoadGltfBinary(uwr.downloadHandler.data, new Uri(url), null, default(CancellationToken)))
