@@ -283,7 +283,7 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		if (this.debugDownloadUrls)
 			Debug.Log("Downloading audio clip: " + url);
 		
-		UnityWebRequest uwr = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.OGGVORBIS);
+		using UnityWebRequest uwr = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.OGGVORBIS);
 		await uwr.SendWebRequest();
 		if (uwr.result != UnityWebRequest.Result.Success)
 			return null;
