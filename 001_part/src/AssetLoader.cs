@@ -194,12 +194,18 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		await uwr.SendWebRequest();
 		GltfImport gltfImport = new GltfImport(null, null, null, null);
 		if (!await gltfImport.LoadGltfBinary(uwr.downloadHandler.data, new Uri(url), null, default(CancellationToken)))
+		{
+			gltfImport.Dispose();
 			return null;
+		}
 
 		// If play mode ended during the awaits, no scene objects are created and null is cached as
 		// Failed.
 		if (!Application.isPlaying)
+		{
+			gltfImport.Dispose();
 			return null;
+		}
 
 		GameObject modelRoot = new GameObject(Path.GetFileNameWithoutExtension(url));
 		// The root is deactivated before its children are built so the cached prefab never

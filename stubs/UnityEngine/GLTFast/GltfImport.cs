@@ -44,5 +44,9 @@ namespace GLTFast
 			node.AddComponent<MeshRenderer>().material = material;
 			return Task.FromResult(true);
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 }
