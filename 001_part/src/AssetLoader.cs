@@ -250,8 +250,8 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 		// The glTF values are read from this copy before its shader is swapped. After the swap
 		// those properties may no longer exist.
-		Material sourceMaterial = UnityEngine.Object.Instantiate<Material>(meshRenderer.material);
-		Texture mainTexture = meshRenderer.material.mainTexture;
+		Material sourceMaterial = UnityEngine.Object.Instantiate<Material>(meshRenderer.sharedMaterial);
+		Texture mainTexture = meshRenderer.sharedMaterial.mainTexture;
 		if (mainTexture != null)
 		{
 			mainTexture.wrapMode = TextureWrapMode.Clamp;

@@ -16,6 +16,8 @@ namespace UnityEngine
 			get => materialValue ??= new Material(null);
 			set => materialValue = value;
 		}
+
+		public Material sharedMaterial => materialValue;
 	}
 
 	public class MeshRenderer : Renderer
