@@ -77,7 +77,7 @@ public class GameOptions
                 // every group.
                 foreach (var group in VKClient.AudioMixer.FindMatchingGroups(""))
                     options.Add(TypedOption<float, FloatOption>
-                        .New("Audio", "Volume", group.name, $"Adjusts the {group} volume.", GetVolumeLevel(group.name), v => SetVolumeLevel(group.name, v))
+                        .New("Audio", "Volume", group.name, $"Adjusts the {group.name} volume.", GetVolumeLevel(group.name), v => SetVolumeLevel(group.name, v))
                         .Min(0.001f).Max(1).Step(0.01f));
             }
 
