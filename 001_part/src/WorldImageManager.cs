@@ -70,6 +70,10 @@ public class WorldImageManager : MonoBehaviour
         {
             if (playSoundEvent.SourceEntityId.HasValue)
             {
+                // Before SetWorld, or after SetWorld(null), there is no entity to play the sound on.
+                if (world == null)
+                    return;
+
                 EntityId entityId = playSoundEvent.SourceEntityId.Value;
                 // The kind of entity is read from the id itself, and it picks which world manager
                 // to look up and which image manager plays the sound.
@@ -79,8 +83,6 @@ public class WorldImageManager : MonoBehaviour
 
                 if (entityIdType == typeof(Unit))
                 {
-                    // The world is used here without a null check, so a sound event arriving
-                    // before SetWorld or after SetWorld(null) would fail.
                     Unit unit = world.UnitManager.GetUnit(entityId);
 
                     UnitImage unitImage = unitImageManager.GetUnitImage(unit);
