@@ -79,6 +79,8 @@ public class InventoryMenuGui : MenuBase<InventoryMenuGui>
 	protected override void OnClosed()
 	{
 		VKClient.Client.ControlUnitChanged -= OnControlUnitChanged;
+		// Lets go of the inventory's updates; OnOpen takes the control unit's inventory again.
+		SetInventory(null);
 
 		Gui.PlaySound(closeSound, 0.2f);
 	}
