@@ -127,9 +127,9 @@ public class LoginGui : SingletonGui<LoginGui>
 		WWWForm form = new WWWForm();
 		form.AddField("password", passwordInputField.value);
 		
-		// The username is put into the URL through the format placeholder, while the password goes
-		// in the POST body.
-		var request = UnityWebRequest.Post(string.Format(VKClient.LoginApiUrl, usernameInputField.value), form);
+		// The username is put, escaped, into the URL through the format placeholder, while the
+		// password goes in the POST body.
+		var request = UnityWebRequest.Post(string.Format(VKClient.LoginApiUrl, System.Uri.EscapeDataString(usernameInputField.value)), form);
 		StartCoroutine(OnLoginResponse(request));
 	}
 
