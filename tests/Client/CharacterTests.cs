@@ -77,47 +77,26 @@ public class CharacterTests
             Assert.NotNull(session.Image(name));
         Assert.Equal(256, session.Images().Count(g => g.GetComponent<GridTileImage>() != null));
         Assert.Equal(session.Image("Unit player").GetComponent<UnitImage>().Unit, PlayGui.Instance.ActiveUnit);
-    }
 
-    [Fact]
-    public void UnitImages_ShowTheirPositionMarkerTrail()
-    {
-        using var session = ClientSession.Enter();
-        Assert.True(session.Image("Unit rat").GetComponentInChildren<TrailRenderer>().enabled, "the position marker's trail is off");
-    }
-
-    [Fact]
-    public void UnitImage_WhoseSpriteIsCleared_LosesItsShape()
-    {
-        using var session = ClientSession.Enter();
         var rat = session.Image("Unit rat");
+        Assert.True(rat.GetComponentInChildren<TrailRenderer>().enabled, "the position marker's trail is off");
         var collider = rat.GetComponent<MeshCollider>();
         Assert.True(ClientSession.TickUntil(() => collider.sharedMesh != null), "no collision mesh");
         rat.GetComponent<UnitImage>().SetSprite(null);
-        Assert.Null(collider.sharedMesh);
+        Assert.Null(collider.sharedMesh); // a cleared sprite loses its shape
     }
 
-    private static AssetLoader LoaderWithTheServerGone(ClientSession session)
+    [Fact]
+    public void SpriteAndCopies_WithTheServerGone_AreNothing()
     {
+        using var session = new ClientSession();
         session.LogIn();
         session.Server.Dispose();
-        return Object.FindFirstObjectByType<AssetLoader>(FindObjectsInactive.Include);
-    }
+        var loader = Object.FindFirstObjectByType<AssetLoader>(FindObjectsInactive.Include);
+        var fetched = loader.FetchSpriteAsync("units/rat.png");
+        Assert.True(ClientSession.TickUntil(() => fetched.IsCompleted));
+        Assert.Null(fetched.GetAwaiter().GetResult());
 
-    [Fact]
-    public void Sprite_WithTheServerGone_LoadsAsNothing()
-    {
-        using var session = new ClientSession();
-        var sprite = LoaderWithTheServerGone(session).FetchSpriteAsync("units/rat.png");
-        Assert.True(ClientSession.TickUntil(() => sprite.IsCompleted));
-        Assert.Null(sprite.GetAwaiter().GetResult());
-    }
-
-    [Fact]
-    public void ModelAndSpriteCopies_WithTheServerGone_AreNothing()
-    {
-        using var session = new ClientSession();
-        var loader = LoaderWithTheServerGone(session);
         var model = loader.InstantiateModelAsync("Portal", loader.transform);
         var sprite = loader.InstantiateSpriteAsync("units/rat.png");
         Assert.True(ClientSession.TickUntil(() => model.IsCompleted && sprite.IsCompleted));

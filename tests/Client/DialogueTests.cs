@@ -25,6 +25,8 @@ public class DialogueTests
         Assert.True(ClientSession.TickUntil(() => session.IsOpen("DialogueGui"), 20), "no dialogue");
         Assert.False(session.IsOpen("PlayGui"));
         Assert.Equal(new[] { "Hello.", "Tell me about this place.", "Goodbye." }, Options(session));
+        var backdrop = session.Q<VisualElement>("DialogueGui", "Background").style.backgroundImage.value.renderTexture;
+        Assert.True(backdrop);
 
         Say(session, "Hello.");
         Assert.True(ClientSession.TickUntil(() => Lines(session).Contains("Welcome, traveller.")), Lines(session));
@@ -32,6 +34,7 @@ public class DialogueTests
         Say(session, "Goodbye.");
         Assert.True(ClientSession.TickUntil(() => !session.IsOpen("DialogueGui")), Lines(session));
         Assert.True(session.IsOpen("PlayGui"));
+        Assert.False(backdrop, "the closed dialogue kept its render texture");
 
         session.Point("Item 2 iron ores");
         EngineHost.PressButton("Select");
@@ -43,20 +46,5 @@ public class DialogueTests
         Assert.Contains("[Smelt ore]", Options(session));
         Say(session, "[Smelt ore]");
         Assert.True(ClientSession.TickUntil(() => PlayGui.Instance.ActiveUnit.Inventory.GetItems().Any(i => i.TypeData.Name == "IronIngot"), 20), Lines(session));
-    }
-
-    [Fact]
-    public void ClosingTheDialogue_ReleasesItsBackdropTexture()
-    {
-        using var session = ClientSession.Enter();
-        session.Point("Unit Elder");
-        EngineHost.PressButton("Select");
-        Assert.True(ClientSession.TickUntil(() => session.IsOpen("DialogueGui"), 20), "no dialogue");
-        var backdrop = session.Q<VisualElement>("DialogueGui", "Background").style.backgroundImage.value.renderTexture;
-        Assert.True(backdrop);
-
-        Say(session, "Goodbye.");
-        Assert.True(ClientSession.TickUntil(() => !session.IsOpen("DialogueGui")), Lines(session));
-        Assert.False(backdrop, "the closed dialogue kept its render texture");
     }
 }
