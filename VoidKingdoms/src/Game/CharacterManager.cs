@@ -174,11 +174,11 @@ namespace VoidKingdoms.Game
                 try
                 {
                     var charName = Path.GetFileNameWithoutExtension(file);
-                    var char_ = Load(charName, out var metaData);
-                    if (char_ != null)
+                    var character = Load(charName, out var metaData);
+                    if (character != null)
                     {
-                        onLoad(char_, metaData);
-                        loadedCharacters.Add(char_);
+                        onLoad(character, metaData);
+                        loadedCharacters.Add(character);
                     }
                     else
                     {
