@@ -16,14 +16,14 @@ namespace VoidKingdoms.Game
         public static bool IsValid(Avatar avatar, List<string> invalidReasons)
         {
             // Make sure all choosable layers are set
-            foreach (var l in Avatar.PlayerChosenLayers)
-                if (!avatar.HasLayer(l.LayerId))
-                    invalidReasons.Add("Missing layer: " + l.LayerId);
+            foreach (var layer in Avatar.PlayerChosenLayers)
+                if (!avatar.HasLayer(layer.LayerId))
+                    invalidReasons.Add("Missing layer: " + layer.LayerId);
 
             // Make sure all choosable colors are set
-            foreach (var c in Avatar.PlayerChosenColors)
-                if (!avatar.HasColor(c.ColorId))
-                    invalidReasons.Add("Missing color: " + c.ColorId);
+            foreach (var color in Avatar.PlayerChosenColors)
+                if (!avatar.HasColor(color.ColorId))
+                    invalidReasons.Add("Missing color: " + color.ColorId);
 
             return invalidReasons.Count == 0;
         }
