@@ -402,16 +402,16 @@ namespace VoidKingdoms.Game
         /// </summary>
         public override void Serialize(BinaryWriter writer, SerializationContext ctx)
         {
-            if (HasFlags(1u)) Id.Serialize(writer);
-            if (HasFlags(2u)) Datablock.SerializeReference(TypeData, writer, ctx);
+            if (HasFlags(WF_ID)) Id.Serialize(writer);
+            if (HasFlags(WF_TYPE)) Datablock.SerializeReference(TypeData, writer, ctx);
             if (HasFlags(WF_QUANTITY)) writer.Write(quantity);
-            if (HasFlags(4u))
+            if (HasFlags(WF_POSITION))
             {
                 writer.Write(Position.x);
                 writer.Write(Position.y);
                 writer.Write(Position.z);
             }
-            if (HasFlags(16u))
+            if (HasFlags(WF_COMPONENTS))
             {
                 writer.Write(Components.Count);
                 foreach (ItemBehavior ib in Components)
@@ -426,10 +426,10 @@ namespace VoidKingdoms.Game
 
         public override void Deserialize(BinaryReader reader, SerializationContext ctx)
         {
-            if (HasFlags(1u)) Id = EntityId.Deserialize(reader);
-            if (HasFlags(2u)) TypeData = Datablock.DeserializeReference<ItemTypeData>(reader, ctx);
+            if (HasFlags(WF_ID)) Id = EntityId.Deserialize(reader);
+            if (HasFlags(WF_TYPE)) TypeData = Datablock.DeserializeReference<ItemTypeData>(reader, ctx);
             if (HasFlags(WF_QUANTITY)) Quantity = reader.ReadInt32();
-            if (HasFlags(4u))
+            if (HasFlags(WF_POSITION))
             {
                 float x = reader.ReadSingle();
                 float y = reader.ReadSingle();
@@ -437,7 +437,7 @@ namespace VoidKingdoms.Game
 
                 Position = new Vector3(x, y, z);
             }
-            if (HasFlags(16u))
+            if (HasFlags(WF_COMPONENTS))
             {
                 int count = reader.ReadInt32();
                 for (int i = 0; i < count; i++)
