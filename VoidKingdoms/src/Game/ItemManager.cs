@@ -43,8 +43,7 @@ namespace VoidKingdoms.Game
 
 		public bool RemoveItem(Item item)
 		{
-			bool status = items.Remove(item);
-			if (!status)
+			if (!items.Remove(item))
 				return false;
 
 			ItemRemoved?.Invoke(new ObjectRemovedEventArgs<Item>(item));
