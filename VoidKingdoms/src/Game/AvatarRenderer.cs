@@ -104,8 +104,7 @@ namespace VoidKingdoms.Game
             // Sorting by DrawOrder ignores the order options were gathered in; only DrawOrder
             // decides stacking.
             var image = new CompositeImage(drawLayers.OrderBy(l => l.DrawOrder));
-            var bytes = compositeImageRenderer.GetImageBytes(image, size, 0,0,0,0);
-            return bytes;
+            return compositeImageRenderer.GetImageBytes(image, size, 0,0,0,0);
         }
     }
 }
