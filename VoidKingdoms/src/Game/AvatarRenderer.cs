@@ -91,13 +91,13 @@ namespace VoidKingdoms.Game
                 string layerColor = avatar.GetLayerColorId(layer.LayerId);
                 foreach (var drawLayer in layer.Layers)
                 {
-                    // If CompositeImageLayer is a struct, l is a copy and setting Color leaves the
+                    // CompositeImageLayer is a struct, so setting Color on this copy leaves the
                     // stored option unchanged.
-                    var l = drawLayer;
-                    if (l.Colorize)
-                        l.Color = avatar.GetColor(layerColor);
+                    var layerCopy = drawLayer;
+                    if (layerCopy.Colorize)
+                        layerCopy.Color = avatar.GetColor(layerColor);
 
-                    drawLayers.Add(l);
+                    drawLayers.Add(layerCopy);
                 }
             }
 
