@@ -46,10 +46,10 @@ public class IndexedCollection<T> : ISerializable where T : ISerializable
         collection.Add(item);
     }
 
-    public bool RemoveFromCollection(string key, T fileName)
+    public bool RemoveFromCollection(string key, T item)
     {
         var collection = GetCollection(key, false);
-        return collection?.Remove(fileName) ?? false;
+        return collection?.Remove(item) ?? false;
     }
 
     public void Clear() => collections.Clear();
