@@ -111,7 +111,7 @@ public class DatablockManager : DatablockCollection
             datablock.Serialize(writer, storageCtx);
 
         // One file per type; the name follows the type name, not the datablock names.
-        dataFileManager.WriteFile($"Datablocks/{datablockType.Name}{DatablockFileExtension}", stream.ToArray());
+        dataFileManager.WriteFile($"{DatablockDirectoryName}/{datablockType.Name}{DatablockFileExtension}", stream.ToArray());
     }
 
     public void SaveAll()
