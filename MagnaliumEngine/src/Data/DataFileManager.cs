@@ -119,7 +119,6 @@ public class DataFileManager
     /// <returns>An array of the resulting file paths.</returns>
     public string[] GetRelativeFilePaths(string? relativePath = null, string searchPattern = "*", bool includeSubfolders = false)
     {
-        var fullPath = GetFullPath(relativePath);
         var paths = GetFullFilePaths(relativePath, searchPattern, includeSubfolders);
 
         // Same prefix stripping as GetEntries, then separators become forward slashes. Example:
@@ -166,7 +165,6 @@ public class DataFileManager
     /// <returns>An array of the resulting directory paths.</returns>
     public string[] GetRelativeDirectoryPaths(string? relativePath = null, string searchPattern = "*", bool includeSubfolders = false)
     {
-        var fullPath = GetFullPath(relativePath);
         var paths = GetFullDirectoryPaths(relativePath, searchPattern, includeSubfolders);
 
         return paths.Select(p => p.Replace(fileDirectoryFullPath + Path.DirectorySeparatorChar, "", StringComparison.OrdinalIgnoreCase).Replace(@"\", "/")).ToArray();
