@@ -46,12 +46,9 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 				// The entry is stored before the download starts, so only the first request for a
 				// name runs sourceFunction.
 				this.cache[assetName] = texturePrefabData = new AssetPrefab();
-				AssetPrefab prefabData = texturePrefabData;
 				// Until this await finishes, the entry stays in Loading. Any other caller asking
 				// for the same name waits below instead of starting a second download.
-				Object obj = await sourceFunction();
-				prefabData.PrefabObject = obj;
-				prefabData = null;
+				texturePrefabData.PrefabObject = await sourceFunction();
 				// A failed entry stays in the cache. Later calls for this name skip the loop and
 				// get null without downloading again.
 				if (texturePrefabData.Status == AssetLoader.AssetStatus.Failed)
