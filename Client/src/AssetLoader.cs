@@ -40,18 +40,18 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 	{
 		public async Awaitable<T> FetchAsset(string assetName, Func<Awaitable<Object>> sourceFunction)
 		{
-			AssetPrefab texturePrefabData;
-			if (!this.cache.TryGetValue(assetName, out texturePrefabData))
+			AssetPrefab prefabData;
+			if (!this.cache.TryGetValue(assetName, out prefabData))
 			{
 				// The entry is stored before the download starts, so only the first request for a
 				// name runs sourceFunction.
-				this.cache[assetName] = texturePrefabData = new AssetPrefab();
+				this.cache[assetName] = prefabData = new AssetPrefab();
 				// Until this await finishes, the entry stays in Loading. Any other caller asking
 				// for the same name waits below instead of starting a second download.
-				texturePrefabData.PrefabObject = await sourceFunction();
+				prefabData.PrefabObject = await sourceFunction();
 				// A failed entry stays in the cache. Later calls for this name skip the loop and
 				// get null without downloading again.
-				if (texturePrefabData.Status == AssetLoader.AssetStatus.Failed)
+				if (prefabData.Status == AssetLoader.AssetStatus.Failed)
 				{
 					Debug.LogWarning("Could not load asset: " + assetName);
 					return default(T);
@@ -60,10 +60,10 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 			// This wait is only reached when the entry was already in the cache. It polls once per
 			// frame until the first caller sets PrefabObject.
-			while (texturePrefabData.Status == AssetLoader.AssetStatus.Loading)
+			while (prefabData.Status == AssetLoader.AssetStatus.Loading)
 				await Awaitable.NextFrameAsync();
 
-			return texturePrefabData.PrefabObject as T;
+			return prefabData.PrefabObject as T;
 		}
 
 		/// <summary>
