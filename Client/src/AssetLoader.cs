@@ -217,10 +217,9 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 	private void SetupModel(Transform modelTransform)
 	{
 		// Children are handled first, so every descendant is set up however deep it sits.
-		foreach (object obj in modelTransform)
+		foreach (Transform child in modelTransform)
 		{
-			Transform modelTransform2 = (Transform)obj;
-			this.SetupModel(modelTransform2);
+			this.SetupModel(child);
 		}
 
 		MeshRenderer meshRenderer;
