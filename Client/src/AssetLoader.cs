@@ -18,9 +18,9 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 			get { return this.prefabObject; }
 			set
 			{
-				this.prefabObject = value as Object;
-				// A null result, or a value that is not a Unity Object, marks the entry Failed.
-				// Anything else marks it Loaded. Waiting callers are released either way.
+				this.prefabObject = value;
+				// A null result marks the entry Failed, anything else marks it Loaded. Waiting
+				// callers are released either way.
 				this.status = this.prefabObject == null ? AssetLoader.AssetStatus.Failed : AssetLoader.AssetStatus.Loaded;
 			}
 		}
@@ -159,10 +159,10 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		Texture2D texture = await this.DownloadTextureAsync(url);
 		if (texture == null)
 			return null;
-		Rect rect = new Rect(0f, 0f, (float)texture.width, (float)texture.height);
+		Rect rect = new Rect(0f, 0f, texture.width, texture.height);
 		// The pivot is at bottom centre. Pixels per unit is the texture width, so every sprite is
 		// one unit wide: a 512x256 texture gives a 1 x 0.5 unit sprite.
-		return Sprite.Create(texture, rect, new Vector2(0.5f, 0f), (float)texture.width, 0U, SpriteMeshType.Tight, Vector4.zero, true);
+		return Sprite.Create(texture, rect, new Vector2(0.5f, 0f), texture.width, 0U, SpriteMeshType.Tight, Vector4.zero, true);
 	}
 
 	public async Awaitable<GameObject> InstantiateModelAsync(string modelName, Transform parentTransform)
