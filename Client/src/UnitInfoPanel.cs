@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 using UnityEngine.UIElements;
 using VoidKingdoms.Game;
@@ -115,11 +114,11 @@ public class UnitInfoPanel : MonoBehaviour
         {
             // Player characters use a downloaded avatar keyed by character name; other units use
             // their type's sprite.
-            this.updatePortraitCoroutine = this.StartCoroutine((IEnumerator)this.LoadAvatarImage(this.unit.Character.Name));
+            this.updatePortraitCoroutine = this.StartCoroutine(this.LoadAvatarImage(this.unit.Character.Name));
             return;
         }
 
-        this.updatePortraitCoroutine = this.StartCoroutine((IEnumerator)this.LoadSpriteImage(this.unit.TypeData.ImageName));
+        this.updatePortraitCoroutine = this.StartCoroutine(this.LoadSpriteImage(this.unit.TypeData.ImageName));
     }
 
     public void UpdateHealthBar()
