@@ -65,13 +65,13 @@ public class UnitInfoPanel : MonoBehaviour
             return;
         }
 
-        VisualElement UI = this.GetComponent<UIDocument>().rootVisualElement.Q<VisualElement>(this.baseElementName);
-        this.portraitImage = UI.Q<VisualElement>("PortraitImage");
-        this.nameLabel = UI.Q<Label>("NameLabel");
-        this.healthBarFill = UI.Q<VisualElement>("HealthBarFill");
-        this.healthBarText = UI.Q<Label>("HealthBarText");
-        this.actionBarFill = UI.Q<VisualElement>("ActionBarFill");
-        this.actionBarText = UI.Q<Label>("ActionBarText");
+        VisualElement baseElement = this.GetComponent<UIDocument>().rootVisualElement.Q<VisualElement>(this.baseElementName);
+        this.portraitImage = baseElement.Q<VisualElement>("PortraitImage");
+        this.nameLabel = baseElement.Q<Label>("NameLabel");
+        this.healthBarFill = baseElement.Q<VisualElement>("HealthBarFill");
+        this.healthBarText = baseElement.Q<Label>("HealthBarText");
+        this.actionBarFill = baseElement.Q<VisualElement>("ActionBarFill");
+        this.actionBarText = baseElement.Q<Label>("ActionBarText");
         this.UpdateAll();
     }
 
