@@ -89,7 +89,7 @@ public class DebugGui : SingletonGui<DebugGui>
 									$"Ghosted: {controlUnit.Ghosted}";
 	}
 
-	private void OnControlUnitChanged(EntityId? arg1, EntityId? arg2)
+	private void OnControlUnitChanged(EntityId? previousControlUnitId, EntityId? controlUnitId)
 	{
 		UpdateControlUnitInfo();
 	}

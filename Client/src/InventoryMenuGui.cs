@@ -88,7 +88,7 @@ public class InventoryMenuGui : MenuBase<InventoryMenuGui>
 	/// <summary>
 	/// Both ids are ignored; the current control unit is always read fresh from VKClient.
 	/// </summary>
-	private void OnControlUnitChanged(EntityId? arg1, EntityId? arg2)
+	private void OnControlUnitChanged(EntityId? previousControlUnitId, EntityId? controlUnitId)
 	{
 		Unit controlUnit = VKClient.GetControlUnit();
 		SetInventory(controlUnit?.Inventory);

@@ -393,7 +393,7 @@ public class PlayGui : SingletonGui<PlayGui>
         }
     }
 
-    private void OnUnitHitPointsChanged(int arg1, int arg2)
+    private void OnUnitHitPointsChanged(int oldHitPoints, int hitPoints)
     {
         this.playerInfoPanel.UpdateHealthBar();
         this.UpdateRespawnMenu();
