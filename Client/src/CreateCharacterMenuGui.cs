@@ -78,11 +78,11 @@ public class CreateCharacterMenuGui : MenuBase<CreateCharacterMenuGui>
 			continuing = true;
 			try
 			{
-				await VKClient.SendCommand("RequestCreateCharacter", ei =>
+				await VKClient.SendCommand("RequestCreateCharacter", writer =>
 				{
 					// @Volatile
-					ei.Write((byte)selectedSex);
-					GetAvatar().Serialize(ei, VKClient.TransmitToServerContext);
+					writer.Write((byte)selectedSex);
+					GetAvatar().Serialize(writer, VKClient.TransmitToServerContext);
 				});
 			}
 			catch (Exception e)
