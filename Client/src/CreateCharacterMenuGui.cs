@@ -214,8 +214,7 @@ public class CreateCharacterMenuGui : MenuBase<CreateCharacterMenuGui>
 
 		foreach ((string colorId, AvatarColorInput input) in avatarColorInputs)
 		{
-			ColorRgb24 color = input.SelectedColor;
-			avatar.Colors[colorId] = color;
+			avatar.Colors[colorId] = input.SelectedColor;
 		}
 
 		return avatar;
