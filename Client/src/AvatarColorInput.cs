@@ -21,11 +21,11 @@ public partial class AvatarColorInput : VisualElement
 			var hue = hueSlider.value;
 			var sat = saturationSlider.value;
 			var lit = lightnessSlider.value;
-			var c = ColorRgb24.FromHsl(hue, sat, lit);
+			var color = ColorRgb24.FromHsl(hue, sat, lit);
 
-			Debug.Log($"Getting selected {label.text} color: hsl({hue}, {sat}, {lit}) => rgb({c.R}, {c.G}, {c.B});");
+			Debug.Log($"Getting selected {label.text} color: hsl({hue}, {sat}, {lit}) => rgb({color.R}, {color.G}, {color.B});");
 
-			return c;
+			return color;
 		}
 	}
 
