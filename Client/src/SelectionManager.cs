@@ -97,11 +97,11 @@ public class SelectionManager : Singleton<SelectionManager>
         }
         else if (gridPlane.Raycast(screenToWorldRay, out float enter))
         {
-            Vector3 pointA = screenToWorldRay.GetPoint(enter);
+            Vector3 planePoint = screenToWorldRay.GetPoint(enter);
 
-            newHighlighted = HighlightTile(pointA);
+            newHighlighted = HighlightTile(planePoint);
 
-            HighlightContext.ReferencePosition = pointA;
+            HighlightContext.ReferencePosition = planePoint;
         }
         else
         {
