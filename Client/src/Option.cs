@@ -63,8 +63,7 @@ public class IntOption : TypedOption<int, IntOption>
 {
     public override void LoadPreference()
     {
-        int value = PlayerPrefs.GetInt(PlayerPrefsKey, InitialValue);
-        CurrentValue = value;
+        CurrentValue = PlayerPrefs.GetInt(PlayerPrefsKey, InitialValue);
     }
 
     public override void SavePreference() => PlayerPrefs.SetInt(PlayerPrefsKey, CurrentValue);
@@ -82,8 +81,7 @@ public class FloatOption : TypedOption<float, FloatOption>
 
     public override void LoadPreference()
     {
-        float value = PlayerPrefs.GetFloat(PlayerPrefsKey, InitialValue);
-        CurrentValue = value;
+        CurrentValue = PlayerPrefs.GetFloat(PlayerPrefsKey, InitialValue);
     }
 
     public override void SavePreference() => PlayerPrefs.SetFloat(PlayerPrefsKey, CurrentValue);
@@ -110,8 +108,7 @@ public class BooleanOption : TypedOption<bool, BooleanOption>
     public override void LoadPreference()
     {
         // Stored as 1 or 0; any positive number reads as true.
-        bool value = PlayerPrefs.GetInt(PlayerPrefsKey, InitialValue ? 1 : 0) > 0;
-        CurrentValue = value;
+        CurrentValue = PlayerPrefs.GetInt(PlayerPrefsKey, InitialValue ? 1 : 0) > 0;
     }
 
     public override void SavePreference() => PlayerPrefs.SetInt(PlayerPrefsKey, CurrentValue ? 1 : 0);
