@@ -8,10 +8,10 @@ public class WorldKeywordsMenu : MenuBase<WorldKeywordsMenu>
     private KeywordSelector keywordSelectorA;
     private KeywordSelector keywordSelectorB;
     private KeywordSelector keywordSelectorC;
-    private UnityEngine.UIElements.Button cancelButton;
-    private UnityEngine.UIElements.Button activateButton;
-    public VoidKingdoms.Game.EntityId NexusId { get; private set; }
-    public VoidKingdoms.Game.KeywordLists KeywordLists { get; private set; } = new();
+    private Button cancelButton;
+    private Button activateButton;
+    public EntityId NexusId { get; private set; }
+    public KeywordLists KeywordLists { get; private set; } = new();
     
     private void OnEnable()
     {
@@ -19,13 +19,13 @@ public class WorldKeywordsMenu : MenuBase<WorldKeywordsMenu>
         keywordSelectorA = root.Q<KeywordSelector>("KeywordSelectorA");
         keywordSelectorB = root.Q<KeywordSelector>("KeywordSelectorB");
         keywordSelectorC = root.Q<KeywordSelector>("KeywordSelectorC");
-        cancelButton = root.Q<UnityEngine.UIElements.Button>("CancelButton");
-        cancelButton.RegisterCallback<UnityEngine.UIElements.ClickEvent>(click =>
+        cancelButton = root.Q<Button>("CancelButton");
+        cancelButton.RegisterCallback<ClickEvent>(click =>
         {
             gameObject.SetActive(false);
         });
-        activateButton = root.Q<UnityEngine.UIElements.Button>("ActivateButton");
-        activateButton.RegisterCallback<UnityEngine.UIElements.ClickEvent>(click =>
+        activateButton = root.Q<Button>("ActivateButton");
+        activateButton.RegisterCallback<ClickEvent>(click =>
         {
             // Runs on every activate click, even while a picker still shows "Select One..."; an
             // unset picker contributes an empty string, so the server always receives exactly
@@ -87,19 +87,19 @@ public class WorldKeywordsMenu : MenuBase<WorldKeywordsMenu>
 }
 
 [UxmlElement]
-public partial class KeywordSelector : UnityEngine.UIElements.VisualElement
+public partial class KeywordSelector : VisualElement
 {
     private KeywordListOption selectedKeywordOption;
-    private UnityEngine.UIElements.VisualElement keywordOptions;
+    private VisualElement keywordOptions;
     public KeywordListOption SelectedKeywordListOption => selectedKeywordOption;
 
     public void Initialize()
     {
         selectedKeywordOption = this.Q<KeywordListOption>("SelectedKeywordOption");
-        keywordOptions = this.Q<UnityEngine.UIElements.VisualElement>("KeywordOptions");
+        keywordOptions = this.Q<VisualElement>("KeywordOptions");
         // Hidden keeps the options' layout space, unlike DisplayStyle.None.
         keywordOptions.style.visibility = Visibility.Hidden;
-        selectedKeywordOption.RegisterCallback<UnityEngine.UIElements.ClickEvent>(click =>
+        selectedKeywordOption.RegisterCallback<ClickEvent>(click =>
         {
             keywordOptions.style.visibility = Visibility.Visible;
         });
@@ -113,7 +113,7 @@ public partial class KeywordSelector : UnityEngine.UIElements.VisualElement
         keywords.ForEach(keyword =>
         {
             var option = new KeywordListOption(keyword);
-            option.RegisterCallback<UnityEngine.UIElements.ClickEvent>(click =>
+            option.RegisterCallback<ClickEvent>(click =>
             {
                 // The label and the stored keyword are set separately; the activate handler reads
                 // only Keyword.
@@ -136,7 +136,7 @@ public partial class KeywordSelector : UnityEngine.UIElements.VisualElement
 }
 
 [UxmlElement]
-public partial class KeywordListOption : UnityEngine.UIElements.Button
+public partial class KeywordListOption : Button
 {
     public string Keyword { get; set; }
 
