@@ -58,7 +58,7 @@ public partial class InventoryElement : VisualElement
 		for (int i = 0; i < existingItemIds.Length; ++i)
 		{
 			var itemId = existingItemIds[i];
-			if (!items.Any(i => i.Id == itemId))
+			if (!items.Any(item => item.Id == itemId))
 			{
 				itemElements[itemId].RemoveFromHierarchy();
 				itemElements.Remove(itemId);
