@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using GLTFast;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -189,8 +188,8 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 
 		using UnityWebRequest uwr = UnityWebRequest.Get(url);
 		await uwr.SendWebRequest();
-		GltfImport gltfImport = new GltfImport(null, null, null, null);
-		if (!await gltfImport.LoadGltfBinary(uwr.downloadHandler.data, new Uri(url), null, default(CancellationToken)))
+		GltfImport gltfImport = new GltfImport();
+		if (!await gltfImport.LoadGltfBinary(uwr.downloadHandler.data, new Uri(url)))
 		{
 			gltfImport.Dispose();
 			return null;
@@ -209,7 +208,7 @@ public class AssetLoader : MonoBehaviour // Manages downloading, storing, and lo
 		// renders. It is parented here to live as long as this loader.
 		modelRoot.SetActive(false);
 		modelRoot.transform.parent = transform;
-		await gltfImport.InstantiateMainSceneAsync(modelRoot.transform, default(CancellationToken));
+		await gltfImport.InstantiateMainSceneAsync(modelRoot.transform);
 		this.SetupModel(modelRoot.transform);
 		return modelRoot;
 	}
