@@ -92,11 +92,11 @@ namespace VoidKingdoms.Game
                 var unit = World?.UnitManager.GetUnit(entityId);
                 if (unit != null)
                 {
-                    var chardacter = unit.Character;
+                    var character = unit.Character;
                     // Sex stays null for units without a character, so pronouns fall back to "it".
-                    Sex? sex = chardacter?.Sex;
-                    if (chardacter != null && chardacter.IsPlayer)
-                        description = "It's " + chardacter.Name + "!";
+                    Sex? sex = character?.Sex;
+                    if (character != null && character.IsPlayer)
+                        description = "It's " + character.Name + "!";
                     else
                         description = unit.TypeData.ExamineDescription;
 
