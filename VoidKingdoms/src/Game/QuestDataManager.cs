@@ -37,7 +37,7 @@ namespace VoidKingdoms.Game
         /// <summary>
         /// Clears any data associated with the given ID of the quest.
         /// </summary>
-        public int ClearStage(in string questId) => questStages.TryRemove(questId, out int index) ? index : -1;
+        public int ClearStage(in string questId) => questStages.TryRemove(questId, out int stage) ? stage : -1;
 
         /// <summary>
         /// Format is a count followed by quest id string and int stage pairs.
