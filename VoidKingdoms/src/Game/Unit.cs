@@ -27,12 +27,12 @@ namespace VoidKingdoms.Game
 		{
 			get
 			{
-				string r;
+				string name;
 				if (!string.IsNullOrWhiteSpace(CustomName))
-					r = CustomName;
+					name = CustomName;
 				else
-					r = Character?.Name ?? TypeData.SingularName;
-				return r;
+					name = Character?.Name ?? TypeData.SingularName;
+				return name;
 			}
 			set => base.Name = value;
 		}
