@@ -104,16 +104,16 @@ namespace VoidKingdoms.Game
 				return base.ToString();
 			Sex? attackerSex = Attacker.Character?.Sex;
 			Sex? targetSex = Target.Character?.Sex;
-			string s = string.Format("{0} attacks {1} for {2} damage.", Attacker, Target, DamageValue);
+			string message = string.Format("{0} attacks {1} for {2} damage.", Attacker, Target, DamageValue);
 			if (IsOutOfRange)
-				s = string.Format("{0} tries to attack {1}, but %s is out of range at {2:0.0}m.", Attacker, Target, Distance);
+				message = string.Format("{0} tries to attack {1}, but %s is out of range at {2:0.0}m.", Attacker, Target, Distance);
 			if (IsMiss && !IsOutOfRange)
-				s = string.Format("{0} tries to attack {1}, but %s misses.", Attacker, Target);
+				message = string.Format("{0} tries to attack {1}, but %s misses.", Attacker, Target);
 			if (IsBlocked)
-				s = string.Format("{0} tries to attack {1}, but {2} blocks the damage.", Attacker, Target, Pronouns.Get3rdPersonSingularSubject(targetSex, false));
+				message = string.Format("{0} tries to attack {1}, but {2} blocks the damage.", Attacker, Target, Pronouns.Get3rdPersonSingularSubject(targetSex, false));
 			if (IsKill)
-				s = string.Format("{0} attacks {1} for {2} damage, killing %o.", Attacker, Target, DamageValue);
-			return Pronouns.FormatPronouns(s, attackerSex, targetSex);
+				message = string.Format("{0} attacks {1} for {2} damage, killing %o.", Attacker, Target, DamageValue);
+			return Pronouns.FormatPronouns(message, attackerSex, targetSex);
 		}
 
 		public override bool IsVisible(IGameClient client)
