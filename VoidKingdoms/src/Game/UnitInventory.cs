@@ -239,12 +239,12 @@ namespace VoidKingdoms.Game
 				Unit.Inventory.RemoveItem(item);
 				interaction.Unit.Inventory.AddItem(item);
 
-				string m;
+				string itemText;
 				if (item.Quantity == 1)
-					m = item.TypeData.Article + " " + item.TypeData.SingularName;
+					itemText = item.TypeData.Article + " " + item.TypeData.SingularName;
 				else
-					m = item.Quantity.ToString() + " " + item.TypeData.PluralName;
-				interaction.Client?.SendMessage("You loot " + m + ".", "loot");
+					itemText = item.Quantity.ToString() + " " + item.TypeData.PluralName;
+				interaction.Client?.SendMessage("You loot " + itemText + ".", "loot");
 			}
 			// Clearing World fires WorldChanged, which takes the unit out of the world's unit
 			// manager.
