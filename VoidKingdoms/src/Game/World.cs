@@ -187,7 +187,7 @@ namespace VoidKingdoms.Game
             // Deserialize the object now
             // This method will automatically swap out reference datablocks
 
-            if (type == typeof(Unit)) { var u = UnitManager.UpdateUnit(reader, ctx); u.World = this; worldObject = u; }
+            if (type == typeof(Unit)) { var unit = UnitManager.UpdateUnit(reader, ctx); unit.World = this; worldObject = unit; }
             else if (type == typeof(TileFeature)) { var feature = TileFeatureManager.UpdateTileFeature(reader, ctx); feature.World = this; worldObject = feature; }
             else if (type == typeof(GridTile)) { worldObject = Grid.UpdateTile(reader, ctx); }
             else if (type == typeof(Item)) { var item = ItemManager.UpdateItem(reader, ctx); item.World = this; worldObject = item; }
