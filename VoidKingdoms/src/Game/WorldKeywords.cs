@@ -44,12 +44,12 @@ namespace VoidKingdoms.Game
 
         public override bool Equals(object obj)
         {
-            var o = obj as WorldKeywords;
+            var other = obj as WorldKeywords;
 
-            if (o == null)
+            if (other == null)
                 return false;
 
-            return KeywordA == o.KeywordA && KeywordB == o.KeywordB && KeywordC == o.KeywordC;
+            return KeywordA == other.KeywordA && KeywordB == other.KeywordB && KeywordC == other.KeywordC;
         }
 
         public override int GetHashCode() => HashCode.Combine(KeywordA, KeywordB, KeywordC);
