@@ -71,18 +71,18 @@ namespace VoidKingdoms.Net.Events
         /// <summary>
         /// Duplicates are ignored; the same object added twice is sent once.
         /// </summary>
-        public void ObjectAdded(IGhostObject tile)
+        public void ObjectAdded(IGhostObject ghostObject)
         {
-            if (ghostedObjectsAdded.Contains(tile)) return;
+            if (ghostedObjectsAdded.Contains(ghostObject)) return;
 
-            ghostedObjectsAdded.Add(tile);
+            ghostedObjectsAdded.Add(ghostObject);
         }
 
-        public void ObjectRemoved(IGhostObject tile)
+        public void ObjectRemoved(IGhostObject ghostObject)
         {
-            if (ghostedObjectsRemoved.Contains(tile)) return;
+            if (ghostedObjectsRemoved.Contains(ghostObject)) return;
 
-            ghostedObjectsRemoved.Add(tile);
+            ghostedObjectsRemoved.Add(ghostObject);
         }
     }
 }
