@@ -26,13 +26,13 @@ namespace VoidKingdoms.Net.Events
         {
             writer.Write(ghostedObjectsAdded.Count);
 
-            foreach (var gho in ghostedObjectsAdded)
-                gho.Serialize(writer, ctx);
+            foreach (var ghostObject in ghostedObjectsAdded)
+                ghostObject.Serialize(writer, ctx);
 
             writer.Write(ghostedObjectsRemoved.Count);
 
-            foreach (var gho in ghostedObjectsRemoved)
-                gho.Id.Serialize(writer);
+            foreach (var ghostObject in ghostedObjectsRemoved)
+                ghostObject.Id.Serialize(writer);
         }
 
         /// <summary>
@@ -50,21 +50,21 @@ namespace VoidKingdoms.Net.Events
             {
                 // Each added object is written into the world while reading, so the read consumes
                 // exactly the bytes one object wrote.
-                var newGho = world.UpdateWorldObject(reader, ctx);
-                ghostedObjectsAdded.Add((IGhostObject)newGho);
+                var addedObject = world.UpdateWorldObject(reader, ctx);
+                ghostedObjectsAdded.Add((IGhostObject)addedObject);
             }
 
             int removeCount = reader.ReadInt32();
 
             for (int i = 0; i < removeCount; i++)
             {
-                var remGho = world.DeghostWorldObject(reader, ctx);
+                var removedObject = world.DeghostWorldObject(reader, ctx);
 
                 // An object the world could not deghost yields null and is left out of the removed
                 // list.
-                if (remGho is null) continue;
+                if (removedObject is null) continue;
 
-                ghostedObjectsRemoved.Add((IGhostObject)remGho);
+                ghostedObjectsRemoved.Add((IGhostObject)removedObject);
             }
         }
 
