@@ -108,9 +108,9 @@ namespace VoidKingdoms.Game
         /// </summary>
         public void GhostAlways(params IWorldObject[] ghostAlwaysObjects)
         {
-            foreach (var obj in ghostAlwaysObjects)
-                if (!this.ghostAlwaysObjects.Contains(obj))
-                    this.ghostAlwaysObjects.Add(obj);
+            foreach (var ghostAlwaysObject in ghostAlwaysObjects)
+                if (!this.ghostAlwaysObjects.Contains(ghostAlwaysObject))
+                    this.ghostAlwaysObjects.Add(ghostAlwaysObject);
         }
 
         /// <summary>

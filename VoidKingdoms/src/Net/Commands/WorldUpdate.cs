@@ -62,8 +62,8 @@ namespace VoidKingdoms.Net.Commands
             for (int i = 0; i < ghostedObjectCount; i++)
             {
                 // Each object updates the world during reading rather than after.
-                var obj = world.UpdateWorldObject(reader, ctx);
-                GhostedObjects.Add((IGhostObject)obj);
+                var worldObject = world.UpdateWorldObject(reader, ctx);
+                GhostedObjects.Add((IGhostObject)worldObject);
             }
         }
     }
