@@ -196,7 +196,7 @@ namespace VoidKingdoms.Game
                 throw new InvalidDataException($"Unknown entity type '{type?.Name}' ({entityId})");
 
             // Ghost the object so it doesn't attempt to write it's state to network
-            ((IGhostObject)worldObject).Ghosted = true;
+            worldObject.Ghosted = true;
 
             return worldObject;
         }
@@ -210,7 +210,7 @@ namespace VoidKingdoms.Game
             var worldObject = GetWorldObject(entityId);
 
             if (worldObject != null)
-                ((IGhostObject)worldObject).Ghosted = false;
+                worldObject.Ghosted = false;
             else
                 Debug.LogWarning("Could not find world object to deghost: " + entityId);
 

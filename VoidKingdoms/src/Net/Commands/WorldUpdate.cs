@@ -63,7 +63,7 @@ namespace VoidKingdoms.Net.Commands
             {
                 // Each object updates the world during reading rather than after.
                 var worldObject = world.UpdateWorldObject(reader, ctx);
-                GhostedObjects.Add((IGhostObject)worldObject);
+                GhostedObjects.Add(worldObject);
             }
         }
     }

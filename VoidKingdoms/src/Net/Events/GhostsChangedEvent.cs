@@ -51,7 +51,7 @@ namespace VoidKingdoms.Net.Events
                 // Each added object is written into the world while reading, so the read consumes
                 // exactly the bytes one object wrote.
                 var addedObject = world.UpdateWorldObject(reader, ctx);
-                ghostedObjectsAdded.Add((IGhostObject)addedObject);
+                ghostedObjectsAdded.Add(addedObject);
             }
 
             int removeCount = reader.ReadInt32();
@@ -64,7 +64,7 @@ namespace VoidKingdoms.Net.Events
                 // list.
                 if (removedObject is null) continue;
 
-                ghostedObjectsRemoved.Add((IGhostObject)removedObject);
+                ghostedObjectsRemoved.Add(removedObject);
             }
         }
 

@@ -31,7 +31,7 @@ namespace VoidKingdoms.Net.Events
             if (client.Observer is not Observer observer) return false;
 
             if (sourceEntityId.HasValue)
-                return observer.GhostedObjects.Any(o => ((IGhostObject)o).Id == sourceEntityId.Value);
+                return observer.GhostedObjects.Any(o => o.Id == sourceEntityId.Value);
 
             if (client.ControlUnit is not Unit unit) return false;
             if (unit.World is not World world) return false;

@@ -21,7 +21,7 @@ namespace VoidKingdoms.Net.Events
             if (client.ControlUnit?.Id == updatedUnitId) return true;
             if (client.Observer is not Observer observer) return false;
 
-            return observer.GhostedObjects.Any(o => ((IGhostObject)o).Id == updatedUnitId);
+            return observer.GhostedObjects.Any(o => o.Id == updatedUnitId);
         }
 
         public override void Serialize(BinaryWriter writer, SerializationContext ctx)
