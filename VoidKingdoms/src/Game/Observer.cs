@@ -83,7 +83,7 @@ namespace VoidKingdoms.Game
             observedDatablocks.Clear();
 
             foreach (var ghostObject in ghostObjects)
-                ((IReferenceDatablocks)ghostObject).GetDatablocks(observedDatablocks);
+                ghostObject.GetDatablocks(observedDatablocks);
 
             // Distinct avoids adding a datablock twice when several objects share it.
             foreach (var datablock in observedDatablocks.Distinct())
