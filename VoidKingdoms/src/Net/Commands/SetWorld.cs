@@ -37,9 +37,9 @@ namespace VoidKingdoms.Net.Commands
         {
             // Field order here must match Deserialize: identifier, tile size, width, length.
             WorldIdentifier.Serialize(writer);
-            writer.Write((float)GridTileSize);
-            writer.Write((int)GridWidth);
-            writer.Write((int)GridLength);
+            writer.Write(GridTileSize);
+            writer.Write(GridWidth);
+            writer.Write(GridLength);
         }
 
         public void Deserialize(BinaryReader reader, SerializationContext ctx)
