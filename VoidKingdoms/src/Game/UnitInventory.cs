@@ -33,8 +33,8 @@ namespace VoidKingdoms.Game
 
 		public event Action Updated
 		{
-			add => ((IItemManager)itemManager).Updated += value;
-			remove => ((IItemManager)itemManager).Updated -= value;
+			add => itemManager.Updated += value;
+			remove => itemManager.Updated -= value;
 		}
 
 		/// <summary>
