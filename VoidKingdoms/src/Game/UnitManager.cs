@@ -26,7 +26,7 @@ namespace VoidKingdoms.Game
         /// </summary>
         public IReadOnlyList<Unit> GetUnits(Func<Unit, bool> predicate = null) => predicate != null
             ? units.Where(predicate).ToArray()
-            : (IReadOnlyList<Unit>)units.ToArray();
+            : units.ToArray();
 
         /// <summary>
         /// Linear scan; returns null when no unit has this id.
