@@ -218,7 +218,7 @@ namespace VoidKingdoms.Game
             if (client == null || !client.Account.IsAdmin) return;
 
             HitPoints = maxHitPoints;
-            Debug.LogGame((Unit?.ToString() ?? null) + " has been healed.");
+            Debug.LogGame(Unit?.ToString() + " has been healed.");
         }
 
         /// <summary>
