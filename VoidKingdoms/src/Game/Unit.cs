@@ -148,17 +148,17 @@ namespace VoidKingdoms.Game
 		/// </summary>
 		public override void Serialize(System.IO.BinaryWriter writer, SerializationContext ctx)
 		{
-			if (HasFlags((uint)WorldObjectFlags.COMPONENT_ID))
+			if (HasFlags(WF_ID))
 				Id.Serialize(writer);
-			if (HasFlags((uint)WorldObjectFlags.ASSET_REFERENCE))
+			if (HasFlags(WF_TYPE))
 				writer.Write(typeData.Name);
-			if (HasFlags((uint)WorldObjectFlags.SPATIAL2D_TRANSFORM))
+			if (HasFlags(WF_POSITION))
 			{
 				writer.Write(Position.x);
 				writer.Write(Position.y);
 				writer.Write(Position.z);
 			}
-			if (HasFlags((uint)WorldObjectFlags.ATTACHED_BEHAVIOR))
+			if (HasFlags(WF_COMPONENTS))
 			{
 				writer.Write(components.Count);
 				foreach (var c in components)
@@ -173,13 +173,13 @@ namespace VoidKingdoms.Game
 
 		public override void Deserialize(System.IO.BinaryReader reader, SerializationContext ctx)
 		{
-			if (HasFlags((uint)WorldObjectFlags.COMPONENT_ID))
+			if (HasFlags(WF_ID))
 				Id = EntityId.Deserialize(reader);
-			if (HasFlags((uint)WorldObjectFlags.ASSET_REFERENCE))
+			if (HasFlags(WF_TYPE))
 				TypeData = Datablock.DeserializeReference<UnitTypeData>(reader, ctx);
-			if (HasFlags((uint)WorldObjectFlags.SPATIAL2D_TRANSFORM))
+			if (HasFlags(WF_POSITION))
 				Position = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-			if (HasFlags((uint)WorldObjectFlags.ATTACHED_BEHAVIOR))
+			if (HasFlags(WF_COMPONENTS))
 			{
 				int count = reader.ReadInt32();
 				for (int i = 0; i < count; i++)
