@@ -28,7 +28,7 @@ namespace VoidKingdoms.Net.Events
         {
             // An Id is required because the wire format has no flag for a missing one.
             if (!UnitId.HasValue)
-                throw new InvalidDataException("AvatarUpdateEvent must have a unit ID set before serialization");
+                throw new InvalidDataException("UnitImageUpdatedEvent must have a unit ID set before serialization");
 
             UnitId.Value.Serialize(writer);
         }
